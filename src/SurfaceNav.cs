@@ -44,7 +44,7 @@ namespace ConsolaCW
         // Devuelve cuántos tipos de agente se añadieron. force=true construye aunque
         // el punto ya tenga cobertura (para sustituir mallas escasas que aparecen solo
         // cerca del jugador).
-        public static int EnsureFor(GameObject prefab, Vector3 pos, bool force)
+        public static int EnsureFor(GameObject prefab, Vector3 pos, bool force = false)
         {
             Hook();
             HashSet<int> types = new HashSet<int>();
