@@ -18,6 +18,13 @@ namespace ConsolaCW.Example
         public readonly List<BaseUnityPlugin> Plugins = new List<BaseUnityPlugin>();
         int shown;
 
+        // The other plug-ins the plug-in talks to (stand-ins), loaded after it as the mod loader would.
+        public static readonly Assembly[] OtherPlugins =
+        {
+            typeof(CWRepoMonsters.Plugin).Assembly, typeof(MonsterSpawnerMod.Plugin).Assembly, typeof(CWSkate.SkatePlugin).Assembly,
+            typeof(WeaponsPlugin).Assembly, typeof(Push.Plugin).Assembly, typeof(MortalEnemies.Mortality).Assembly,
+        };
+
         // Starts the game's match, then loads the plug-ins found in these assemblies (the plug-in's first).
         public static Host Start(string dir, params Assembly[] others)
         {

@@ -8,7 +8,7 @@ namespace ConsolaCW.Example
     {
         public static void Main()
         {
-            Host host = Host.Start(Directory.GetCurrentDirectory());
+            Host host = Host.Start(Directory.GetCurrentDirectory(), Host.OtherPlugins);
             host.Run(6f); // the game's loading time: the plug-in's delayed loads wait for 5 s
             string line = "";
             do

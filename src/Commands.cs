@@ -625,6 +625,11 @@ internal static class Commands
         {
             value = Resources.Load<GameObject>(name);
         }
+        else
+        {
+            // La caché acepta cualquier mayúscula y el pool de Photon no: se usa el nombre del prefab.
+            name = value.name;
+        }
         // One centre 8 m ahead is shared by all copies, and each copy is jittered up to 1.5 m on x
         // and z.
         Vector3 vector = SpawnPoint(8f);

@@ -73,7 +73,7 @@ namespace ConsolaCW
         /// Each flag is set on the first exception from its Tick. That Tick is then never called
         /// again, so a failing feature logs once instead of every frame.
         /// </summary>
-        private bool cheatsBroken, corpsesBroken, fightBroken;
+        private bool cheatsBroken, corpsesBroken, fightBroken, lightBroken;
 
         private void Update()
         {
@@ -87,6 +87,10 @@ namespace ConsolaCW
                 catch (Exception e) { Plugin.Log.LogWarning("Descartados: " + e.Message); }
                 try { WeaponCompat.Patch(Plugin.HarmonyInstance); }
                 catch (Exception e) { Plugin.Log.LogWarning("Compat armas: " + e.Message); }
+                try { PushCompat.Apply(Plugin.HarmonyInstance); }
+                catch (Exception e) { Plugin.Log.LogWarning("Compat Push: " + e.Message); }
+                try { ShopPages.Apply(Plugin.HarmonyInstance); }
+                catch (Exception e) { Plugin.Log.LogWarning("Tienda: " + e.Message); }
             }
 
             // If it throws, Done is forced true, so a failing compat is not retried every frame.
@@ -95,6 +99,7 @@ namespace ConsolaCW
                 try { SkateCompat.Apply(); }
                 catch (Exception e) { SkateCompat.Done = true; Plugin.Log.LogWarning("CW Skate compat: " + e.Message); }
             }
+            SkateCompat.Tick();
 
             if (Discarded.Loaded && !MonsterSpawnerCompat.Done
                 && Time.realtimeSinceStartup > nextCompatTry)
@@ -117,6 +122,10 @@ namespace ConsolaCW
             if (!fightBroken)
                 try { Infighting.Tick(); }
                 catch (Exception e) { fightBroken = true; Plugin.Log.LogWarning("Peleas/vida desactivadas: " + e); }
+
+            if (!lightBroken)
+                try { LightDiag.Tick(); }
+                catch (Exception e) { lightBroken = true; Plugin.Log.LogWarning("Diagnóstico de luz desactivado: " + e.Message); }
         }
 
         /// <summary>

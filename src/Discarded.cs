@@ -239,6 +239,8 @@ internal static class Discarded
 
         if (variant.IndexOf("Fan", System.StringComparison.OrdinalIgnoreCase) >= 0)
             go.AddComponent<FanBlower>();
+        if (variant.IndexOf("Vac", System.StringComparison.OrdinalIgnoreCase) >= 0)
+            go.AddComponent<VacuumPuller>();
         return go;
     }
 }

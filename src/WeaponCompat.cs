@@ -219,13 +219,14 @@ namespace ConsolaCW
         /// Humans return true and the original runs. An AI player is marked dead, removed from
         /// playersAlive, and given a false result while the original is skipped.
         /// </summary>
-        private static bool SkipUeDeathForMonsters(Player __instance, ref bool __result)
+        private static bool SkipUeDeathForMonsters(Player __0, ref bool __result)
         {
-            if (__instance == null || !__instance.ai) return true;
+            // PlayerDiePatch es estático: el jugador llega como su primer argumento (__0).
+            if (__0 == null || !__0.ai) return true;
             // marcado local: queda muerto sin abrir la escena ni el hospital
-            __instance.data.dead = true;
+            __0.data.dead = true;
             if (PlayerHandler.instance != null)
-                PlayerHandler.instance.playersAlive.Remove(__instance);
+                PlayerHandler.instance.playersAlive.Remove(__0);
             __result = false;
             return false;
         }

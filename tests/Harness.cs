@@ -1,9 +1,11 @@
 // Starts a fresh game and plug-in for each test through the example's host, in this one process: the plug-in's
 // statics and Harmony patches from the test before are undone first, and its log is captured.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using ConsolaCW.Example;
 using HarmonyLib;
 using Xunit;
@@ -15,27 +17,34 @@ namespace ConsolaCW.Tests
     public static class Game
     {
         static StringWriter log;
+        static Dictionary<FieldInfo, object> initial;
         public static string Log => log.ToString();
         public static string Dir;
 
         public static Host New(string dir = null, params Assembly[] others)
         {
             new Harmony("tests").UnpatchAll();
-            foreach (Type t in typeof(Plugin).Assembly.GetTypes())
+            // A type initializer cannot run twice on .NET 10: the first values are kept and put back each time.
+            if (initial == null)
             {
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                    if (!f.IsLiteral && !f.IsInitOnly && !t.ContainsGenericParameters) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-                if (!t.ContainsGenericParameters) t.TypeInitializer?.Invoke(null, null);
+                initial = new Dictionary<FieldInfo, object>();
+                foreach (Type t in typeof(Plugin).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+                {
+                    RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                        if (!f.IsLiteral && !f.IsInitOnly) initial[f] = f.GetValue(null);
+                }
             }
+            foreach (var kv in initial) kv.Key.SetValue(null, kv.Value);
             Console.SetError(log = new StringWriter());
             Dir = dir ?? Directory.CreateTempSubdirectory("consolacw").FullName;
             return Host.Start(Dir, others);
         }
 
         // The game started and its loading time let pass, as the example does.
-        public static Host Loaded(string dir = null)
+        public static Host Loaded(string dir = null, params Assembly[] others)
         {
-            Host h = New(dir);
+            Host h = New(dir, others);
             h.Run(6f);
             h.NewLines();
             return h;

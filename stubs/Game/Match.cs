@@ -42,6 +42,9 @@ public static class Match
         new GameObject("UI_Feedback").AddComponent<UI_Feedback>();
         new GameObject("CursorHandler").AddComponent<CursorHandler>();
         Items();
+        MonsterPrefabs.Build();
+        Customizer.Make();
+        ShopStand.Build();
 
         Player p1 = MakePlayer(me, 1001, Vector3.zero, new Color(1f, 0.5f, 0f));
         Player p2 = MakePlayer(other, 2001, new Vector3(3f, 0f, 2f), new Color(0f, 0.8f, 1f));
@@ -86,7 +89,7 @@ public static class Match
     }
 
     // Built inactive, then switched on, so every component wakes with its references in place.
-    static Player MakePlayer(Photon.Realtime.Player owner, int viewId, Vector3 pos, Color visorColor)
+    internal static Player MakePlayer(Photon.Realtime.Player owner, int viewId, Vector3 pos, Color visorColor)
     {
         int layer = LayerMask.NameToLayer("Player");
         var go = new GameObject("Player") { layer = layer };

@@ -1,8 +1,9 @@
-// Stand-in for the game's monsters (not the real game): bots that pick, chase and drag players, the bot list, spawners, snails, the blinking mime, the angler and its mimic.
+// Stand-in for the game's monsters (not the real game): bots that pick, chase and drag players, the bot list, spawners, snails, the blinking mime, the angler and its mimic, the ghost, the infiltrator spawner.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.AI;
 
-// Moves its root toward a destination at walk or run speed; targets the nearest living player in range.
+// Moves its root toward a destination at walk or run speed, on a NavMesh only; targets the nearest living player in range.
 public class Bot : MonoBehaviour
 {
     public Player targetPlayer;
@@ -22,8 +23,12 @@ public class Bot : MonoBehaviour
 
     void OnDestroy() { if (BotHandler.instance != null) BotHandler.instance.bots.Remove(this); }
 
+    // As its agent does: stands on the NavMesh under it, and without one does not move.
     void Update()
     {
+        Transform r = transform.root;
+        if (!NavMesh.SamplePosition(r.position, out NavMeshHit on, 3f, NavMesh.AllAreas)) return;
+        r.position = on.position;
         if (!hasDestination || speed <= 0f) return;
         Vector3 d = destination - Center();
         d.y = 0f;
@@ -124,6 +129,10 @@ public class Bot_Infiltrator : MonoBehaviour
 }
 
 public class Bot_MimicInfiltrator : MonoBehaviour { }
+
+public class Bot_Ghost : MonoBehaviour { }
+
+public class InfiltratorSpawner : MonoBehaviour { }
 
 public class BotHandler : MonoBehaviour
 {

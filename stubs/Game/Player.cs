@@ -41,6 +41,7 @@ public class Player : MonoBehaviour
     void Start()
     {
         PlayerHandler h = PlayerHandler.instance;
+        if (ai) return; // monsters' bodies are not in the player lists
         if (h != null && !h.players.Contains(this)) h.players.Add(this);
         if (h != null && !data.dead && !h.playersAlive.Contains(this)) h.playersAlive.Add(this);
     }
@@ -119,7 +120,7 @@ public class Player : MonoBehaviour
         if (PlayerHandler.instance != null) PlayerHandler.instance.playersAlive.Remove(this);
         StartCoroutine(DelayDropItems());
         StartCoroutine(DelayThenTalkToDead());
-        if (IsLocal && UI_Feedback.instance != null) UI_Feedback.instance.Die();
+        if (UI_Feedback.instance != null) UI_Feedback.instance.Die(); // on any death, not only the local one
     }
 
     public void CallRevive() => refs.view.RPC("RPCA_PlayerRevive", RpcTarget.All);

@@ -1,7 +1,8 @@
-// Stand-in for the game's shop (not the real game): purchasable items by category, the shop screen that draws one cell per item, the click sound.
+// Stand-in for the game's shop (not the real game): purchasable items by category, the shop screen that draws one cell per item in its grid, the click sound.
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Zorro.Core;
 
 public enum ShopItemCategory { Invalid, Lights, Gadgets, Medical, Misc }
@@ -81,5 +82,66 @@ public class ShopInteractibleItem : MonoBehaviour
         item = shopItem;
         if (m_ItemNameText != null) m_ItemNameText.text = shopItem.Item.displayName;
         if (m_PriceText != null) m_PriceText.text = "$" + shopItem.Price;
+    }
+}
+
+// Stand-in only: the match's open shop, a world-space screen 3 m behind the local player's start (clear of what
+// is ahead); its 330x220 grid of 100x100 cells (spacing 10) shows 3x2 cells, fewer than the Lights (9) or Gadgets (7) for sale.
+public static class ShopStand
+{
+    static readonly (string name, ShopItemCategory cat)[] Extra =
+    {
+        ("Lantern", ShopItemCategory.Lights), ("Headlamp", ShopItemCategory.Lights), ("Glow Stick", ShopItemCategory.Lights),
+        ("Spotlight", ShopItemCategory.Lights), ("Desk Lamp", ShopItemCategory.Lights), ("UV Light", ShopItemCategory.Lights),
+        ("Neon Tube", ShopItemCategory.Lights), ("Lava Lamp", ShopItemCategory.Lights), ("Boom Mic", ShopItemCategory.Gadgets),
+        ("Walkie Talkie", ShopItemCategory.Gadgets), ("Night Vision", ShopItemCategory.Gadgets), ("Radio", ShopItemCategory.Gadgets),
+        ("Tripod", ShopItemCategory.Gadgets), ("Sound Meter", ShopItemCategory.Gadgets),
+    };
+
+    public static void Build()
+    {
+        ItemDatabase db = SingletonAsset<ItemDatabase>.Instance;
+        db.Objects = db.Objects.Concat(Extra.Select((e, i) =>
+        {
+            var it = ScriptableObject.CreateInstance<Item>();
+            it.name = it.displayName = e.name;
+            it.id = 101 + i;
+            it.purchasable = true;
+            it.price = 10 * (i + 1);
+            it.Category = e.cat;
+            return it;
+        })).ToArray();
+
+        var cell = new GameObject("ShopItemCell", typeof(RectTransform)) { layer = LayerMask.NameToLayer("Interactable") };
+        cell.SetActive(false);
+        cell.AddComponent<Collider>().size = new Vector3(100f, 100f, 10f);
+        ShopInteractibleItem si = cell.AddComponent<ShopInteractibleItem>();
+        si.m_ItemNameText = Child(cell, "Name").AddComponent<TextMeshProUGUI>();
+        si.m_PriceText = Child(cell, "Price").AddComponent<TextMeshProUGUI>();
+        si.m_icon = Child(cell, "Icon").AddComponent<Behaviour>();
+        si.m_DiscountObject = Child(cell, "Discount");
+        si.m_NumberInBagObject = Child(cell, "InBag");
+        Resources.Add("ShopItemCell", cell);
+
+        var screen = new GameObject("ShopScreen", typeof(RectTransform));
+        screen.transform.position = new Vector3(0f, 1.8f, -3f);
+        screen.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+        screen.transform.localScale = Vector3.one * 0.005f;
+        ((RectTransform)screen.transform).sizeDelta = new Vector2(400f, 300f);
+        GameObject grid = Child(screen, "ItemsGrid");
+        ((RectTransform)grid.transform).sizeDelta = new Vector2(330f, 220f);
+        grid.AddComponent<GridLayoutGroup>().spacing = new Vector2(10f, 10f);
+        new GameObject("ShopHandler").AddComponent<ShopHandler>();
+        ShopViewScreen view = screen.AddComponent<ShopViewScreen>();
+        view.m_ItemCell = cell;
+        view.m_ItemsGrid = (RectTransform)grid.transform;
+        view.OpenShop();
+    }
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        var g = new GameObject(name, typeof(RectTransform));
+        g.transform.SetParent(parent.transform, false);
+        return g;
     }
 }

@@ -1,11 +1,25 @@
-// Stand-in for the game's world and systems (not the real game): level and surface state, room money, camera, input and cursor gates, interactables, mirrors, shader swap, the plug-in attribute, the debug console.
+// Stand-in for the game's world and systems (not the real game): level (its NavMesh off the surface) and surface state, room money, camera, input and cursor gates, interactables, mirrors, shader swap, the plug-in attribute, the debug console.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.AI;
 
 public class Level : MonoBehaviour
 {
     public static Level currentLevel;
+    NavMeshDataInstance nav; // the level's own NavMesh over its floors, there only off the surface
     void Awake() { currentLevel = this; }
+
+    void Update()
+    {
+        if (PhotonGameLobbyHandler.IsSurface != nav.valid) return;
+        if (nav.valid) { NavMesh.RemoveNavMeshData(nav); return; }
+        var area = new Bounds(Vector3.zero, Vector3.one * 400f);
+        var sources = new List<NavMeshBuildSource>();
+        NavMeshBuilder.CollectSources(area, ~(1 << LayerMask.NameToLayer("Player")), NavMeshCollectGeometry.PhysicsColliders, 0, new List<NavMeshBuildMarkup>(), sources);
+        nav = NavMesh.AddNavMeshData(NavMeshBuilder.BuildNavMeshData(NavMesh.GetSettingsByID(0), sources, area, Vector3.zero, Quaternion.identity));
+    }
 }
 
 public class PhotonGameLobbyHandler : MonoBehaviour
@@ -31,12 +45,10 @@ public class HelperFunctions
 {
     public enum LayerType { All }
 
-    // First hit on the segment from..to (default hit: nothing).
-    public static RaycastHit LineCheck(Vector3 from, Vector3 to, LayerType layerType)
-    {
-        Physics.Raycast(from, to - from, out RaycastHit hit, Vector3.Distance(from, to));
-        return hit;
-    }
+    // First hit of the map on the segment from..to (default hit: nothing); bodies on the Player layer don't block it.
+    public static RaycastHit LineCheck(Vector3 from, Vector3 to, LayerType layerType) =>
+        Physics.RaycastAll(from, to - from, Vector3.Distance(from, to), ~(1 << LayerMask.NameToLayer("Player")), QueryTriggerInteraction.Ignore)
+            .OrderBy(h => h.distance).FirstOrDefault();
 }
 
 // Follows the local player's head and look direction.

@@ -191,6 +191,6 @@ namespace UnityEngine
             GUI.ResetState(); GUIUtility.ResetState(); Input.ResetState(); Cursor.ResetState(); Screen.ResetState();
             AI.NavMesh.ResetState(); SceneManagement.SceneManager.ResetState();
         }
-        static partial void FrameGui() => Input.pressed.Clear();
+        static partial void FrameGui() { Input.pressed.Clear(); Input.pressed.UnionWith(Input.next); Input.next.Clear(); }
     }
 }

@@ -16,11 +16,11 @@ namespace UnityEngine
 
     public class Input
     {
-        internal static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>(); // cleared by Engine.BeginFrame
+        internal static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>(), next = new HashSet<KeyCode>(); // Engine.BeginFrame makes next the frame's keys
         public static Vector2 mouseScrollDelta { get; set; }
-        public static void Press(KeyCode key) => pressed.Add(key); // stand-in: key goes down in the current frame
+        public static void Press(KeyCode key) => next.Add(key); // stand-in: key goes down in the frame the host runs next
         public static bool GetKeyDown(KeyCode key) => pressed.Contains(key);
-        internal static void ResetState() { pressed.Clear(); mouseScrollDelta = Vector2.zero; }
+        internal static void ResetState() { pressed.Clear(); next.Clear(); mouseScrollDelta = Vector2.zero; }
     }
 
     public class Cursor

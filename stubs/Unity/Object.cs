@@ -226,6 +226,7 @@ public sealed class GameObject : Object
             tr.dead = true; tr = n;
             return n;
         }
+        if (t == typeof(TextMesh) && GetComponent<MeshRenderer>() == null) Add(typeof(MeshRenderer)); // a TextMesh requires its renderer
         var c = (Component)Activator.CreateInstance(t, true);
         c.go = this;
         comps.Add(c);
@@ -293,7 +294,7 @@ public class MonoBehaviour : Behaviour
     internal void Down()
     {
         if (onEn) { onEn = false; Engine.Call(this, "OnDisable", null); }
-        if (awoken) Engine.Call(this, "OnDestroy", null);
+        if (awoken) { awoken = false; Engine.Call(this, "OnDestroy", null); } // once, even if OnDestroy destroys its own object
     }
     public Coroutine StartCoroutine(IEnumerator routine)
     {
