@@ -18,6 +18,7 @@ namespace ConsolaCW.Tests
     {
         static StringWriter log;
         static Dictionary<FieldInfo, object> initial;
+        static List<FieldInfo> collections;
         public static string Log => log.ToString();
         public static string Dir;
 
@@ -28,14 +29,17 @@ namespace ConsolaCW.Tests
             if (initial == null)
             {
                 initial = new Dictionary<FieldInfo, object>();
+                collections = new List<FieldInfo>();
                 foreach (Type t in typeof(Plugin).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
                 {
                     RuntimeHelpers.RunClassConstructor(t.TypeHandle);
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                         if (!f.IsLiteral && !f.IsInitOnly) initial[f] = f.GetValue(null);
+                        else if (f.IsInitOnly && f.FieldType.GetMethod("Clear", Type.EmptyTypes) != null) collections.Add(f);
                 }
             }
             foreach (var kv in initial) kv.Key.SetValue(null, kv.Value);
+            foreach (FieldInfo f in collections) f.FieldType.GetMethod("Clear", Type.EmptyTypes).Invoke(f.GetValue(null), null); // the plug-in's readonly lists and maps start empty
             Console.SetError(log = new StringWriter());
             Dir = dir ?? Directory.CreateTempSubdirectory("consolacw").FullName;
             return Host.Start(Dir, others);

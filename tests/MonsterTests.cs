@@ -18,9 +18,9 @@ namespace ConsolaCW.Tests
             var h = Game.Loaded();
             var lines = h.Type("monsters");
             foreach (string n in new[] { "Mouthe", "Wallo", "Toolkit_Wisk" }) Assert.Contains(n, lines);
-            foreach (string n in new[] { "BigSlap", "Ghost", "Angler", "AnglerMimic", "Infiltrator2", "InfiltratorSpawner", "Toolkit_Fan", "Toolkit_Vaccuum" })
+            foreach (string n in new[] { "BigSlap", "Ghost", "Angler", "AnglerMimic", "Infiltrator2", "InfiltratorSpawner", "Toolkit_Fan", "Toolkit_Vaccuum", "Mime", "SnailSpawner" })
                 Assert.Contains(n + " [no aparece normalmente]", lines);
-            Assert.Equal("13 monstruos. Usa: spawn <nombre> [cantidad]", lines.Last());
+            Assert.Equal("15 monstruos. Usa: spawn <nombre> [cantidad]", lines.Last());
             lines = h.Type("monsters toolkit");
             Assert.Equal(7, lines.Count);
             Assert.StartsWith("5 monstruos", lines.Last());
@@ -99,7 +99,7 @@ namespace ConsolaCW.Tests
             var lines = h.Type("buscar");
             foreach (string l in new[] { "  Angler  [Bot_Angler]", "  AnglerMimic  [Bot_AnglerMimic]", "  Ghost  [Bot_Ghost]", "  Infiltrator2  [Bot_Infiltrator]", "  Mouthe  [Bot_Drag]", "  Toolkit_Wisk" })
                 Assert.Contains(l, lines);
-            Assert.DoesNotContain("  Wallo", lines);
+            Assert.DoesNotContain("  InfiltratorSpawner", lines); // no AI and no name hit
             lines = h.Type("buscar drag");
             Assert.Equal(new[] { "> buscar drag", "Prefabs con IA:", "  Mouthe  [Bot_Drag]" }, lines.Take(3));
             Assert.StartsWith("1 prefabs, ", lines.Last());

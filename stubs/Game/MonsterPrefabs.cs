@@ -1,4 +1,4 @@
-// Stand-in only (no game counterpart): the match's monster prefabs in Resources (ragdoll Players with ai, Bot, PhotonView, NavMeshAgent and their Bot_ parts), the round spawner listing some, the bot list.
+// Stand-in only (no game counterpart): the match's monster prefabs in Resources (ragdoll Players with ai, Bot, PhotonView, NavMeshAgent and their Bot_ parts), the mime and the snail thrower, the round spawner listing some, the bot list.
 using System.Collections.Generic;
 using Photon.Pun;
 using UnityEngine;
@@ -18,13 +18,20 @@ public static class MonsterPrefabs
             p.name = name;
             p.gameObject.AddComponent<Bot>();
             p.gameObject.AddComponent<NavMeshAgent>();
+            Object.DestroyImmediate(p.refs.controller); // walked by its Bot, not by a player's controller
+            p.refs.controller = null;
             made.Add(p.gameObject);
             return p.gameObject;
         }
 
         GameObject mouthe = Monster("Mouthe"), wallo = Monster("Wallo"), wisk = Monster("Toolkit_Wisk");
         mouthe.AddComponent<Bot_Drag>();
-        Monster("BigSlap");
+        wallo.AddComponent<Bot_Chase>();
+        Monster("BigSlap").AddComponent<Bot_Chase>();
+        GameObject mime = Monster("Mime");
+        mime.AddComponent<BlinkRenderer>();
+        mime.AddComponent<Bot_Chase>();
+        Monster("SnailSpawner").AddComponent<Attacks_SnailSpawner>();
         Monster("Infiltrator2").AddComponent<Bot_Infiltrator>();
         Monster("Angler").AddComponent<Bot_Angler>();
         Monster("AnglerMimic").AddComponent<DefaultNamespace.Bot_AnglerMimic>();

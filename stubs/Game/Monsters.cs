@@ -1,4 +1,4 @@
-// Stand-in for the game's monsters (not the real game): bots that pick, chase and drag players, the bot list, spawners, snails, the blinking mime, the angler and its mimic, the ghost, the infiltrator spawner.
+// Stand-in for the game's monsters (not the real game): bots that pick, chase, hit and drag players, the bot list, spawners, snails and their thrower, the blinking mime, the angler and its mimic, the ghost, the infiltrator spawner.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
@@ -8,7 +8,7 @@ public class Bot : MonoBehaviour
 {
     public Player targetPlayer;
     public bool aggro, attacking;
-    public float walkSpeed = 2f, runSpeed = 5f, lookRange = 30f, patrolRadius = 8f;
+    public float walkSpeed = 2f, runSpeed = 5f, lookRange = 30f;
     bool hasDestination;
     Vector3 destination;
     float speed;
@@ -68,28 +68,52 @@ public class Bot : MonoBehaviour
         SetTargetPlayer(best);
     }
 
+    // Keeps a target that is still among the living players, else looks for one.
     public bool LookForTarget()
     {
-        if (targetPlayer == null || targetPlayer.data.dead) GetTargetPlayer();
+        if (targetPlayer == null || !PlayerHandler.instance.playersAlive.Contains(targetPlayer)) GetTargetPlayer();
         return targetPlayer != null;
     }
 
     public void LookForBetterTarget() => GetTargetPlayer();
 
-    // Wanders to a point around itself; true while a destination is set.
+    // Walks to one of the level's patrol points; true while a destination is set. Without patrol points it throws.
     public bool Patrol()
     {
-        if (!hasDestination)
-        {
-            Vector2 r = Random.insideUnitCircle * patrolRadius;
-            WorldMoveTo(Center() + new Vector3(r.x, 0f, r.y));
-            Walk();
-        }
+        Transform[] pts = Level.currentLevel.patrolPoints;
+        int n = pts.Length;
+        if (!hasDestination) { WorldMoveTo(pts[Random.Range(0, n)].position); Walk(); }
         return hasDestination;
     }
 }
 
-// Grabs the target when close and drags it along; chases it otherwise.
+// The common monster's hunt: after waking it looks for a target (patrols when none), runs to it and hits it when close, with a pause between hits.
+public class Bot_Chase : MonoBehaviour
+{
+    public float reach = 2f, damage = 15f, pause = 1f, wake = 2f;
+    Bot bot;
+    float awake, nextHit, nextBetter;
+
+    void Start() { bot = GetComponent<Bot>(); awake = Time.time + wake; }
+
+    void FixedUpdate()
+    {
+        if (Time.time < awake) return;
+        if (!bot.LookForTarget()) { bot.attacking = false; bot.Patrol(); return; }
+        if (Time.time >= nextBetter) { nextBetter = Time.time + 3f; bot.LookForBetterTarget(); }
+        Player t = bot.targetPlayer;
+        if (t == null) return;
+        bot.attacking = Vector3.Distance(bot.Center(), t.Center()) < reach;
+        if (!bot.attacking) { bot.WorldMoveTo(t.Center()); bot.Run(); return; }
+        bot.StandStill();
+        bot.LookAt(t.Center(), 10f);
+        if (Time.time < nextHit) return;
+        nextHit = Time.time + pause;
+        t.CallTakeDamage(damage);
+    }
+}
+
+// Grabs the target when close and drags it along, harder than the target's own walking force (only real players have a controller); chases it otherwise.
 public class Bot_Drag : MonoBehaviour
 {
     public float grabRange = 2f, dragForce = 6f;
@@ -101,11 +125,12 @@ public class Bot_Drag : MonoBehaviour
         if (!bot.LookForTarget()) { bot.attacking = false; bot.Patrol(); return; }
         bot.LookForBetterTarget();
         Player t = bot.targetPlayer;
+        if (t == null) return;
         Vector3 toBot = bot.Center() - t.Center();
         bot.attacking = toBot.magnitude < grabRange;
         if (!bot.attacking) { bot.WorldMoveTo(t.Center()); bot.Run(); return; }
         bot.StandStill();
-        t.refs.ragdoll.AddForce(toBot.normalized * dragForce, ForceMode.Acceleration);
+        t.refs.ragdoll.AddForce(toBot.normalized * (dragForce + t.refs.controller.movementForce), ForceMode.Acceleration);
     }
 }
 
@@ -152,12 +177,37 @@ public class RoundSpawner : MonoBehaviour
     public GameObject[] possibleSpawns = new GameObject[0];
 }
 
-public class Attacks_SnailSpawner : MonoBehaviour { }
+// Throws a snail at its bot's target in range, with a pause between throws.
+public class Attacks_SnailSpawner : MonoBehaviour
+{
+    public float range = 15f, pause = 3f, speed = 8f;
+    float next;
 
-// A snail that hurts, pushes and trips the first living player it touches, then goes away.
+    void FixedUpdate()
+    {
+        Bot bot = GetComponent<Bot>();
+        if (Time.time < next || !bot.LookForTarget()) return;
+        Vector3 from = bot.Center(), to = bot.targetPlayer.Center();
+        if (Vector3.Distance(from, to) > range) return;
+        next = Time.time + pause;
+        var s = new GameObject("Snail");
+        s.transform.position = from;
+        s.transform.rotation = Quaternion.LookRotation(to - from);
+        Collider c = s.AddComponent<Collider>();
+        c.isTrigger = true;
+        c.size = Vector3.one * 0.3f;
+        s.AddComponent<Rigidbody>().velocity = (to - from).normalized * speed;
+        s.AddComponent<SnailDummy>();
+    }
+}
+
+// A snail that hurts, pushes and trips the first living player it touches, then goes away; unspent, it goes after a while.
 public class SnailDummy : MonoBehaviour
 {
-    public float damage = 10f, push = 3f, fallTime = 1f;
+    public float damage = 10f, push = 3f, fallTime = 1f, life = 5f;
+
+    void Start() => life += Time.time;
+    void Update() { if (Time.time > life) RemoveSnail(); }
 
     void OnTriggerEnter(Collider other)
     {
@@ -175,14 +225,14 @@ public class BlinkStep
     public bool step; // true: shown this interval
 }
 
-// The mime: starts hidden, then its renderers blink on and off every interval.
+// The mime: starts hidden, then its body renderer blinks on and off every interval, as its step says.
 public class BlinkRenderer : MonoBehaviour
 {
     public BlinkStep step = new BlinkStep();
     public float interval = 0.5f;
     float next;
 
-    void Show(bool on) { foreach (Renderer r in GetComponentsInChildren<Renderer>(true)) r.enabled = on; }
+    void Show(bool on) => GetComponentInParent<Player>().refs.bodyMeshRenderer.enabled = on;
 
     void Start() { step.step = false; Show(false); next = Time.time + interval; }
 

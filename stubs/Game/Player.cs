@@ -118,6 +118,7 @@ public class Player : MonoBehaviour
         data.dead = true;
         data.health = 0f;
         if (PlayerHandler.instance != null) PlayerHandler.instance.playersAlive.Remove(this);
+        if (refs.visor != null) refs.visor.Dead();
         StartCoroutine(DelayDropItems());
         StartCoroutine(DelayThenTalkToDead());
         if (UI_Feedback.instance != null) UI_Feedback.instance.Die(); // on any death, not only the local one
@@ -266,7 +267,7 @@ public struct VisorColor
     public bool IsSome;
 }
 
-// Face text and emissive visor; it goes dark when its player dies and lights up again on revival.
+// Face text and emissive visor; it goes dark through its player's death and lights up again on revival.
 public class PlayerVisor : MonoBehaviour
 {
     public TMP_Text visorFaceText;
@@ -290,14 +291,15 @@ public class PlayerVisor : MonoBehaviour
     void Update()
     {
         if (player == null) return;
-        if (player.data.dead && !m_playedDeadAnim) { m_playedDeadAnim = true; StartCoroutine(DeadAnim()); }
-        else if (!player.data.dead && m_playedDeadAnim)
+        if (!player.data.dead && m_playedDeadAnim)
         {
             m_playedDeadAnim = false;
             if (m_material != null) m_material.SetColor("_EmissionColor", Lit);
             if (visorFaceText != null) visorFaceText.text = face;
         }
     }
+
+    internal void Dead() { if (!m_playedDeadAnim && isActiveAndEnabled) { m_playedDeadAnim = true; StartCoroutine(DeadAnim()); } }
 
     IEnumerator DeadAnim()
     {

@@ -8,6 +8,7 @@ using UnityEngine.AI;
 public class Level : MonoBehaviour
 {
     public static Level currentLevel;
+    public Transform[] patrolPoints; // none on the surface
     NavMeshDataInstance nav; // the level's own NavMesh over its floors, there only off the surface
     void Awake() { currentLevel = this; }
 

@@ -54,7 +54,12 @@ public static partial class Engine
         Call(b, "Start", null);
     }
 
-    public static void Send(MonoBehaviour b, string message) => Call(b, message, null);
+    // A component added during the frame starts before its first Update, FixedUpdate or LateUpdate, as in Unity.
+    public static void Send(MonoBehaviour b, string message)
+    {
+        if (message.EndsWith("Update")) Start(b);
+        Call(b, message, null);
+    }
 
     // Calls the instance method of that name (any access, on the type or a base) with these arguments; a returned IEnumerator runs as a coroutine.
     internal static void Call(object target, string name, object[] args)

@@ -95,7 +95,7 @@ namespace UnityEngine
     public class GUI
     {
         public delegate void WindowFunction(int id);
-        public static readonly List<string> Drawn = new List<string>(); // stand-in: labels and textures drawn in Repaint passes (host clears it)
+        public static readonly List<string> Drawn = new List<string>(); // stand-in: labels and textures drawn in this frame's Repaint passes
         public static Color color { get; set; } = Color.white;
         public static int depth { get; set; }
         static GUISkin _skin;
@@ -191,6 +191,6 @@ namespace UnityEngine
             GUI.ResetState(); GUIUtility.ResetState(); Input.ResetState(); Cursor.ResetState(); Screen.ResetState();
             AI.NavMesh.ResetState(); SceneManagement.SceneManager.ResetState();
         }
-        static partial void FrameGui() { Input.pressed.Clear(); Input.pressed.UnionWith(Input.next); Input.next.Clear(); }
+        static partial void FrameGui() { GUI.Drawn.Clear(); Input.pressed.Clear(); Input.pressed.UnionWith(Input.next); Input.next.Clear(); }
     }
 }
