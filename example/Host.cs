@@ -48,7 +48,7 @@ namespace ConsolaCW.Example
             var go = new GameObject(type.Name);
             UnityEngine.Object.DontDestroyOnLoad(go);
             var plugin = (BaseUnityPlugin)typeof(GameObject).GetMethod("AddComponent", System.Type.EmptyTypes).MakeGenericMethod(type).Invoke(go, null);
-            Chainloader.PluginInfos[meta.GUID] = new PluginInfo { Instance = plugin, Metadata = meta };
+            Chainloader.PluginInfos[meta.GUID] = new PluginInfo { Instance = plugin };
             Plugins.Add(plugin);
         }
 
@@ -56,21 +56,23 @@ namespace ConsolaCW.Example
         public void Frame(params Event[] events)
         {
             Engine.BeginFrame(Step);
-            foreach (var b in Engine.Behaviours()) if (b != null && b.isActiveAndEnabled) Engine.Start(b);
-            foreach (var m in new[] { "Update", "FixedUpdate", "LateUpdate" })
-            {
-                if (m == "FixedUpdate") Engine.Physics();
-                foreach (var b in Engine.Behaviours()) if (b != null && b.isActiveAndEnabled) Engine.Send(b, m);
-                if (m == "FixedUpdate") Engine.RunCoroutines();
-            }
+            foreach (var b in Live()) Engine.Start(b);
+            Send("Update");
+            Engine.Physics();
+            Send("FixedUpdate");
+            Engine.RunCoroutines();
+            Send("LateUpdate");
             foreach (Event e in events.Append(new Event { type = EventType.Repaint }))
             {
                 Event.current = e;
-                foreach (var b in Engine.Behaviours())
-                    if (b != null && b.isActiveAndEnabled && e.type != EventType.Used) Engine.Send(b, "OnGUI");
+                foreach (var b in Live()) if (e.type != EventType.Used) Engine.Send(b, "OnGUI");
             }
             Event.current = null;
         }
+
+        // Each behaviour is checked as its turn comes: one before it may have switched it off or destroyed it.
+        static IEnumerable<MonoBehaviour> Live() => Engine.Behaviours().Where(b => b != null && b.isActiveAndEnabled);
+        static void Send(string message) { foreach (var b in Live()) Engine.Send(b, message); }
 
         public void Run(float seconds)
         {

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -11,7 +10,7 @@ namespace ConsolaCW.Tests
         public void C1_ToggleKeyAndEscape_OpenAndClose_AndBlockTheLocalPlayersInput()
         {
             var h = Game.Loaded();
-            Player local = Player.localPlayer, other = PlayerHandler.instance.players.First(p => p != local);
+            Player local = Game.Me, other = Game.Other;
             h.Press(KeyCode.F2);
             h.Frame();
             Assert.True(ConsoleUI.IsOpen);
@@ -41,7 +40,7 @@ namespace ConsolaCW.Tests
             Assert.Empty(h.Type("   "));
             h.Type("clear");
             h.Type("foo");
-            Assert.Equal(new[] { "clear", "foo" }, File.ReadAllLines(Path.Combine(Game.Dir, "BepInEx", "config", "ConsolaCW_historial.txt")));
+            Assert.Equal(new[] { "clear", "foo" }, File.ReadAllLines(Game.ConfigFile("ConsolaCW_historial.txt")));
             // Up walks back, Down past the newest gives back the draft; Enviar runs what the field holds.
             h.Press(KeyCode.X, 'x');
             h.Press(KeyCode.UpArrow);

@@ -45,6 +45,13 @@ namespace ConsolaCW.Tests
             return Host.Start(Dir, others);
         }
 
+        public static Player Me => Player.localPlayer;
+        public static Player Other => PlayerHandler.instance.players.First(p => p != Me); // monsters are not in the players list
+        // The copies of a monster prefab in the scene, in the order they were spawned.
+        public static Player[] Bodies(string name) => UnityEngine.Object.FindObjectsOfType<Player>().Where(p => string.Equals(p.name, name + "(Clone)", StringComparison.OrdinalIgnoreCase)).OrderBy(p => p.refs.view.ViewID).ToArray();
+        public static UnityEngine.Vector3 Vel(Player p) => p.refs.ragdoll.GetBodypart(BodypartType.Hip).rig.velocity;
+        public static string ConfigFile(string name) => Path.Combine(Dir, "BepInEx", "config", name);
+
         // The game started and its loading time let pass, as the example does.
         public static Host Loaded(string dir = null, params Assembly[] others)
         {

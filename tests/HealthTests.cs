@@ -5,15 +5,13 @@ using ConsolaCW.Example;
 using UnityEngine;
 using UnityEngine.AI;
 using Xunit;
+using static ConsolaCW.Tests.Game;
 
 namespace ConsolaCW.Tests
 {
     public class HealthTests
     {
-        static Player Me => Player.localPlayer;
-        static Player Other => PlayerHandler.instance.players.First(p => p != Me);
         static float Hp(Player p) => Infighting.CurrentHp(p);
-        static Player[] Bodies(string name) => Object.FindObjectsOfType<Player>().Where(p => string.Equals(p.name, name + "(Clone)", System.StringComparison.OrdinalIgnoreCase)).OrderBy(p => p.refs.view.ViewID).ToArray();
 
         // Spawned by the command, then set down at a known spot.
         static Player Spawn(Host h, string name, Vector3 at)

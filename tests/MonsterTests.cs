@@ -4,14 +4,12 @@ using Photon.Pun;
 using UnityEngine;
 using UnityEngine.AI;
 using Xunit;
+using static ConsolaCW.Tests.Game;
 
 namespace ConsolaCW.Tests
 {
     public class MonsterTests
     {
-        static Player Other => PlayerHandler.instance.players.First(p => p != Player.localPlayer);
-        static Player[] Bodies(string name) => Object.FindObjectsOfType<Player>().Where(p => p.name == name + "(Clone)").ToArray();
-
         [Fact]
         public void Monsters_ListsEveryMonsterPrefab_MarkingThoseNoRoundSpawnerLists()
         {
@@ -293,7 +291,7 @@ namespace ConsolaCW.Tests
             Assert.True(bent && tripped);
             Assert.Contains(me.data.health, new[] { 80f, 90f });
             Vector3 away = me.Center() - vac.Center();
-            Assert.True(Vector3.Dot(me.refs.ragdoll.GetBodypart(BodypartType.Hip).rig.velocity, new Vector3(away.x, 0, away.z)) > 0f);
+            Assert.True(Vector3.Dot(Vel(me), new Vector3(away.x, 0, away.z)) > 0f);
             // It rests 5 s after the throw, and 3 s after a hit.
             me.Teleport(vac.Center() + new Vector3(0, 0, -5), Vector3.forward);
             h.Run(3.5f);

@@ -2,14 +2,13 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
+using static ConsolaCW.Tests.Game;
 using Zorro.Core.CLI;
 
 namespace ConsolaCW.Tests
 {
     public class PlayerTests
     {
-        static Player Me => Player.localPlayer;
-        static Player Other => PlayerHandler.instance.players.First(p => p != Me && !p.ai);
         static int Count(string s, string part) => Regex.Matches(s, Regex.Escape(part)).Count;
 
         static ItemInstance Hold(string name)

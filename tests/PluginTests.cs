@@ -3,16 +3,14 @@ using System.Reflection;
 using Photon.Pun;
 using UnityEngine;
 using Xunit;
+using static ConsolaCW.Tests.Game;
 
 namespace ConsolaCW.Tests
 {
     // The other plug-ins' stand-ins loaded beside the plug-in, and the jobs that talk to them.
     public class PluginTests
     {
-        static Player Local => Player.localPlayer;
-        static Player Other => PlayerHandler.instance.players.First(p => p != Local && !p.ai);
         static Player[] Monsters() => Object.FindObjectsOfType<Player>().Where(p => p.ai).ToArray();
-        static Vector3 Vel(Player p) => p.refs.ragdoll.GetBodypart(BodypartType.Hip).rig.velocity;
 
         static Player Spawn(string name, Vector3 at) => PhotonNetwork.Instantiate(name, at, Quaternion.identity).GetComponent<Player>();
 
@@ -20,7 +18,7 @@ namespace ConsolaCW.Tests
         static T Hold<T>() where T : Component
         {
             var go = new GameObject(typeof(T).Name);
-            go.transform.SetParent(Local.refs.ragdoll.GetBodypart(BodypartType.RightHand).transform, false);
+            go.transform.SetParent(Me.refs.ragdoll.GetBodypart(BodypartType.RightHand).transform, false);
             return go.AddComponent<T>();
         }
 
@@ -40,12 +38,12 @@ namespace ConsolaCW.Tests
             Assert.Equal(2f, Vector3.Distance(row[0].position, row[1].position), 2);
             Assert.Equal(4f, Vector3.Distance(row[0].position, row[2].position), 2);
             foreach (Transform t in row)
-                Assert.True(Vector3.Angle(t.forward, Vector3.ProjectOnPlane(Local.HeadPosition() - t.position, Vector3.up)) < 1f);
+                Assert.True(Vector3.Angle(t.forward, Vector3.ProjectOnPlane(Me.HeadPosition() - t.position, Vector3.up)) < 1f);
             Assert.Contains(h.Type("repo dragon"), l => l.Contains("No encontré 'dragon'"));
             h.Type("repo horda");
             var horde = Object.FindObjectsOfType<CWRepoMonsters.RepoMonster>().Skip(3).ToArray();
             Assert.Equal(5, horde.Length);
-            Assert.All(horde, m => Assert.Equal(15f, Vector3.Distance(m.GetComponent<Player>().Center(), Local.Center()), 0));
+            Assert.All(horde, m => Assert.Equal(15f, Vector3.Distance(m.GetComponent<Player>().Center(), Me.Center()), 0));
             Assert.Contains(h.Type("repo limpiar"), l => l.Contains("eliminados"));
             Assert.Empty(Object.FindObjectsOfType<CWRepoMonsters.RepoMonster>());
             h.Type("repo hunter");
@@ -107,7 +105,7 @@ namespace ConsolaCW.Tests
             h.Run(0.5f);
             var sniper = Hold<SniperRifleItemBehaviour>();
             float hp = Infighting.HpFor(m);
-            Local.data.lookDirection = (m.refs.ragdoll.GetBodypart(BodypartType.Torso).transform.position - Local.HeadPosition()).normalized;
+            Me.data.lookDirection = (m.refs.ragdoll.GetBodypart(BodypartType.Torso).transform.position - Me.HeadPosition()).normalized;
             sniper.Fire();
             Assert.Equal(hp - 60f, MonsterDamage.GetFallbackHp(m), 2);
             h.Run(0.5f); // past the damage limiter's repeat window
@@ -119,7 +117,7 @@ namespace ConsolaCW.Tests
             Assert.Contains(GUI.Drawn, s => s.Contains("HEADSHOT"));
             Object.Destroy(bat.gameObject);
             h.Run(0.5f);
-            Local.data.lookDirection = Vector3.forward;
+            Me.data.lookDirection = Vector3.forward;
             sniper.Fire();
             Assert.True(m.data.dead);
             // A player in the line of fire is pushed and knocked down, not hurt.
@@ -175,9 +173,9 @@ namespace ConsolaCW.Tests
             h.Run(6f);
             Assert.Contains("Hospital bloqueado", Game.Log);
             Assert.True(other.data.dead);
-            Local.Die();
+            Me.Die();
             h.Run(6f);
-            Assert.All(new[] { Local, other }, p => Assert.True(!p.data.dead && Vector3.Distance(p.Center(), SurfaceDeathPatch.Hospital) < 1.5f));
+            Assert.All(new[] { Me, other }, p => Assert.True(!p.data.dead && Vector3.Distance(p.Center(), SurfaceDeathPatch.Hospital) < 1.5f));
         }
 
         [Fact]

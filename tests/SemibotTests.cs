@@ -4,14 +4,12 @@ using ExitGames.Client.Photon;
 using Photon.Pun;
 using UnityEngine;
 using Xunit;
+using static ConsolaCW.Tests.Game;
 
 namespace ConsolaCW.Tests
 {
     public class SemibotTests
     {
-        static Player Local => Player.localPlayer;
-        static Player Other => PlayerHandler.instance.players.First(p => p != Local);
-        static Vector3 Hip(Player p) => p.refs.ragdoll.GetBodypart(BodypartType.Hip).rig.velocity;
         static Renderer[] Robot(Player p) =>
             Object.FindObjectsOfType<Transform>().First(t => t.name == "ConsolaCW Semibot " + p.name).GetComponentsInChildren<Renderer>();
 
@@ -22,22 +20,22 @@ namespace ConsolaCW.Tests
             Assert.StartsWith("Robot REPO: ON", h.Type("semibot alto")[1]);
             Assert.Equal(true, PhotonNetwork.LocalPlayer.CustomProperties[Semibot.Key]);
             Assert.Equal(1, PhotonNetwork.LocalPlayer.CustomProperties[Semibot.StyleKey]);
-            Assert.Equal(1, Local.GetComponent<SemibotRig>().Style);
-            Assert.False(Local.refs.bodyMeshRenderer.enabled);
-            Assert.False(Local.refs.visor.visorRenderer.enabled);
+            Assert.Equal(1, Me.GetComponent<SemibotRig>().Style);
+            Assert.False(Me.refs.bodyMeshRenderer.enabled);
+            Assert.False(Me.refs.visor.visorRenderer.enabled);
             // The tall robot: generated meshes and primitives, a joint sphere on each elbow bone.
-            Renderer[] parts = Robot(Local);
+            Renderer[] parts = Robot(Me);
             Assert.True(parts.Count(r => r.GetComponent<MeshFilter>().sharedMesh.vertices.Length > 100) > 5);
-            Transform elbow = Local.refs.rigRoot.GetComponentsInChildren<Transform>().First(t => t.name == "Elbow_R");
+            Transform elbow = Me.refs.rigRoot.GetComponentsInChildren<Transform>().First(t => t.name == "Elbow_R");
             Assert.Contains(parts, r => r.name == "Sphere" && Vector3.Distance(r.transform.position, elbow.position) < 1e-3f);
             // The choice lasts to the next start.
             h = Game.Loaded(Game.Dir);
-            Assert.Equal(1, Local.GetComponent<SemibotRig>().Style);
+            Assert.Equal(1, Me.GetComponent<SemibotRig>().Style);
             Assert.Equal("Robot REPO: OFF", h.Type("semibot off")[1].Substring(0, 15));
-            Assert.Null(Local.GetComponent<SemibotRig>());
-            Assert.True(Local.refs.bodyMeshRenderer.enabled && Local.refs.visor.visorRenderer.enabled);
+            Assert.Null(Me.GetComponent<SemibotRig>());
+            Assert.True(Me.refs.bodyMeshRenderer.enabled && Me.refs.visor.visorRenderer.enabled);
             Assert.DoesNotContain(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("ConsolaCW Semibot Player"));
-            Assert.Contains("Enabled = false", File.ReadAllText(Path.Combine(Game.Dir, "BepInEx", "config", Plugin.GUID + ".cfg")));
+            Assert.Contains("Enabled = false", File.ReadAllText(ConfigFile(Plugin.GUID + ".cfg")));
         }
 
         [Fact]
@@ -48,7 +46,7 @@ namespace ConsolaCW.Tests
             owner.SetCustomProperties(new Hashtable { [Semibot.Key] = true });
             h.Run(1f);
             Assert.Equal(0, Other.GetComponent<SemibotRig>().Style);
-            Assert.Null(Local.GetComponent<SemibotRig>());
+            Assert.Null(Me.GetComponent<SemibotRig>());
             Assert.False(Other.refs.bodyMeshRenderer.enabled);
             owner.SetCustomProperties(new Hashtable { [Semibot.StyleKey] = 1 });
             h.Run(1f);
@@ -68,14 +66,14 @@ namespace ConsolaCW.Tests
             Assert.Contains("Tumble: ON", h.Type("tumble"));
             Assert.Equal(true, PhotonNetwork.LocalPlayer.CustomProperties[Semibot.TumbleKey]);
             h.Type("\u001b"); // closes the console: the game reads movement again
-            Local.input.movementInput = new Vector2(0, 1);
+            Me.input.movementInput = new Vector2(0, 1);
             h.Run(3f);
-            Assert.True(Local.data.fallTime > 0f);
-            Assert.InRange(Hip(Local).z, 2.5f, 3.4f); // pushed forward, up to the cap
-            Local.input.movementInput = Vector2.zero;
+            Assert.True(Me.data.fallTime > 0f);
+            Assert.InRange(Vel(Me).z, 2.5f, 3.4f); // pushed forward, up to the cap
+            Me.input.movementInput = Vector2.zero;
             h.Press(KeyCode.Space);
-            Assert.True(Hip(Local).y > 3f);
-            Local.Die();
+            Assert.True(Vel(Me).y > 3f);
+            Me.Die();
             h.Run(0.2f);
             Assert.False(Tumble.On);
             Assert.Equal(false, PhotonNetwork.LocalPlayer.CustomProperties[Semibot.TumbleKey]);
@@ -109,10 +107,10 @@ namespace ConsolaCW.Tests
             h.Type("q"); // typed into the open console
             Assert.True(Tumble.On);
             h.Press(KeyCode.Escape);
-            Local.data.isInCostomizeTerminal = true;
+            Me.data.isInCostomizeTerminal = true;
             h.Press(KeyCode.Q, 'q');
             Assert.True(Tumble.On);
-            Local.data.isInCostomizeTerminal = false;
+            Me.data.isInCostomizeTerminal = false;
             h.Press(KeyCode.Q, 'q');
             Assert.False(Tumble.On);
         }
@@ -123,12 +121,12 @@ namespace ConsolaCW.Tests
             var h = Game.Loaded();
             Transform cam = MainCamera.instance.transform;
             h.Type("semibot chico");
-            Assert.Equal(Local.HeadPosition(), cam.position);
+            Assert.Equal(Me.HeadPosition(), cam.position);
             h.Type("\u001bq");
             h.Run(1f);
             Transform top = Object.FindObjectsOfType<Transform>().First(t => t.name == "Head Top");
             Assert.True(Vector3.Distance(cam.position, top.position) < 0.3f);
-            Assert.True(Local.HeadPosition().y - cam.position.y > 0.5f);
+            Assert.True(Me.HeadPosition().y - cam.position.y > 0.5f);
             h.Type("semibot off");
             Assert.Single(Object.FindObjectsOfType<SemibotCamFollow>());
             Assert.Equal(HideFlags.HideAndDontSave, Object.FindObjectOfType<SemibotCamFollow>().gameObject.hideFlags);
@@ -144,25 +142,25 @@ namespace ConsolaCW.Tests
             foreach (var b in buttons)
             {
                 Assert.True(b.transform.position.y > mirror.max.y);
-                Assert.True(Vector3.Dot(b.Root.transform.forward, Local.HeadPosition() - b.transform.position) < 0f);
+                Assert.True(Vector3.Dot(b.Root.transform.forward, Me.HeadPosition() - b.transform.position) < 0f);
                 Assert.EndsWith("\nOFF", b.Label.text);
             }
             // The game's interaction: the local player aims at the button and interacts with what the ray hits.
             void Press(SemibotButton b, Player who)
             {
-                Vector3 eye = Local.HeadPosition();
+                Vector3 eye = Me.HeadPosition();
                 Assert.True(Physics.Raycast(eye, b.transform.position - eye, out RaycastHit hit, 20f));
                 hit.collider.GetComponent<Interactable>().Interact(who);
                 h.Run(1f);
             }
             Press(buttons[1], Other);
             Assert.False(Semibot.LocalOn);
-            Press(buttons[1], Local);
-            Assert.Equal(1, Local.GetComponent<SemibotRig>().Style);
+            Press(buttons[1], Me);
+            Assert.Equal(1, Me.GetComponent<SemibotRig>().Style);
             Assert.Equal("ROBOT ALTO\nON", buttons[1].Label.text);
             Assert.Equal(new Color(0.2f, 0.9f, 0.3f), buttons[1].Glow.color);
-            Press(buttons[0], Local);
-            Assert.Equal(0, Local.GetComponent<SemibotRig>().Style);
+            Press(buttons[0], Me);
+            Assert.Equal(0, Me.GetComponent<SemibotRig>().Style);
             Assert.Equal("ROBOT ALTO\nOFF", buttons[1].Label.text);
             Assert.Equal(new Color(0.9f, 0.25f, 0.2f), buttons[1].Mat.GetColor("_BaseColor"));
             h.Type("semibot off"); // a change made elsewhere repaints too

@@ -11,7 +11,7 @@ namespace ConsolaCW.Tests
         public void S0_LoadedAsTheModLoaderDoes_BindsSettingsPatchesAllAndLeavesItsObject()
         {
             Game.New();
-            string cfg = File.ReadAllText(Path.Combine(Game.Dir, "BepInEx", "config", Plugin.GUID + ".cfg"));
+            string cfg = File.ReadAllText(Game.ConfigFile(Plugin.GUID + ".cfg"));
             Assert.Equal(KeyCode.F2, Plugin.ToggleKey.Value);
             Assert.True(Plugin.HostOnly.Value);
             foreach (string key in new[] { "ToggleKey = F2", "HostOnlySpawns = true", "[Tienda]", "ObjetosPorPagina", "[Semibot]", "TumbleKey = Q" })

@@ -75,7 +75,7 @@ public static class Match
         Resources.Add("ItemDatabase", db);
     }
 
-    static Item NewItem(int id, string name, bool purchasable, bool spawnable, int price, ShopItemCategory category)
+    internal static Item NewItem(int id, string name, bool purchasable, bool spawnable, int price, ShopItemCategory category)
     {
         var it = ScriptableObject.CreateInstance<Item>();
         it.name = name;

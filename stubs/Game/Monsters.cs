@@ -33,8 +33,8 @@ public class Bot : MonoBehaviour
         Vector3 d = destination - Center();
         d.y = 0f;
         float step = speed * Time.deltaTime;
-        if (d.magnitude <= step) { transform.root.position += d; hasDestination = false; }
-        else transform.root.position += d.normalized * step;
+        if (d.magnitude <= step) { r.position += d; hasDestination = false; }
+        else r.position += d.normalized * step;
     }
 
     public Vector3 Center() { Player p = Body; return p != null ? p.Center() : transform.position; }

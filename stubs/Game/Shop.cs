@@ -11,16 +11,14 @@ public class ShopItem
 {
     public Item Item;
     public int Price;
-    public ShopItemCategory Category;
-    public ShopItem(Item item) { Item = item; Price = item.price; Category = item.Category; }
+    public ShopItem(Item item) { Item = item; Price = item.price; }
 }
 
 // No audio here: plays are counted.
 public class SFX_Instance
 {
     public int timesPlayed;
-    public Vector3 lastPosition;
-    public void Play(Vector3 pos, bool local, float volume, object parent) { timesPlayed++; lastPosition = pos; }
+    public void Play(Vector3 pos, bool local, float volume, object parent) { timesPlayed++; }
 }
 
 public class ShopHandler : MonoBehaviour
@@ -101,16 +99,7 @@ public static class ShopStand
     public static void Build()
     {
         ItemDatabase db = SingletonAsset<ItemDatabase>.Instance;
-        db.Objects = db.Objects.Concat(Extra.Select((e, i) =>
-        {
-            var it = ScriptableObject.CreateInstance<Item>();
-            it.name = it.displayName = e.name;
-            it.id = 101 + i;
-            it.purchasable = true;
-            it.price = 10 * (i + 1);
-            it.Category = e.cat;
-            return it;
-        })).ToArray();
+        db.Objects = db.Objects.Concat(Extra.Select((e, i) => Match.NewItem(101 + i, e.name, true, true, 10 * (i + 1), e.cat))).ToArray();
 
         var cell = new GameObject("ShopItemCell", typeof(RectTransform)) { layer = LayerMask.NameToLayer("Interactable") };
         cell.SetActive(false);

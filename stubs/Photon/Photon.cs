@@ -24,8 +24,6 @@ namespace Photon.Realtime
         public string NickName { get; set; }
         public int ActorNumber { get; }
         public bool IsLocal => this == PhotonNetwork.LocalPlayer;
-        // Only the local client's master state is known here.
-        public bool IsMasterClient => IsLocal && PhotonNetwork.IsMasterClient;
         public Hashtable CustomProperties { get; } = new Hashtable();
 
         public bool SetCustomProperties(Hashtable propertiesToSet)

@@ -1,4 +1,4 @@
-// Stand-in for the CWSkate plug-in (not the real one): gives the local player a rocket skateboard whose wear and fuel run down, under its config switches and dev tools.
+// Stand-in for the CWSkate plug-in (not the real one): gives the local player a rocket skateboard whose wear runs down, under its config switches and dev tools that refill it.
 using BepInEx;
 using BepInEx.Configuration;
 using UnityEngine;
@@ -29,12 +29,11 @@ namespace CWSkate
         }
     }
 
-    // A board's state: wear 1 = new, 0 = broken; fuel burns while the rocket is on.
+    // A board's state: wear 1 = new, 0 = broken; the rocket's fuel.
     public class BoardWear : MonoBehaviour
     {
         public const float MaxFuel = 100f;
         public float wear = 1f, fuel = MaxFuel;
-        public bool rocket;
 
         public static BoardWear LocalData()
         {
@@ -45,9 +44,7 @@ namespace CWSkate
 
         void Update()
         {
-            bool dev = SkatePlugin.DevTools.Value;
-            if (SkatePlugin.WearEnabled.Value && !(dev && SkatePlugin.DevNoWear.Value)) wear = Mathf.Max(0f, wear - 0.01f * Time.deltaTime);
-            if (rocket && !(dev && SkatePlugin.DevInfiniteFuel.Value)) fuel = Mathf.Max(0f, fuel - 10f * Time.deltaTime);
+            if (SkatePlugin.WearEnabled.Value && !(SkatePlugin.DevTools.Value && SkatePlugin.DevNoWear.Value)) wear = Mathf.Max(0f, wear - 0.01f * Time.deltaTime);
             if (wear <= 0f) Destroy(gameObject);
         }
     }

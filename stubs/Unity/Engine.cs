@@ -7,16 +7,12 @@ using System.Reflection;
 
 namespace UnityEngine;
 
-public static partial class Engine
+public static class Engine
 {
     public static event Action Resetting;
     internal static List<Coroutine> coroutines = new List<Coroutine>();
     static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
     static readonly HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
-
-    // Implemented by the IMGUI/input part: clear its static state / its per-frame state.
-    static partial void ResetGui();
-    static partial void FrameGui();
 
     public static void Reset()
     {
@@ -33,7 +29,8 @@ public static partial class Engine
         RenderSettings.ambientLight = new Color(0.212f, 0.227f, 0.259f);
         RenderSettings.ambientMode = Rendering.AmbientMode.Skybox;
         RenderSettings.ambientIntensity = 1f;
-        ResetGui();
+        GUI.ResetState(); GUIUtility.ResetState(); Input.ResetState(); Cursor.ResetState(); Screen.ResetState();
+        AI.NavMesh.ResetState(); SceneManagement.SceneManager.ResetState();
     }
 
     public static void BeginFrame(float dt)
@@ -41,7 +38,7 @@ public static partial class Engine
         Time.deltaTime = dt;
         Time.time += dt; Time.unscaledTime += dt; Time.realtimeSinceStartup += dt;
         Time.frameCount++;
-        FrameGui();
+        GUI.Drawn.Clear(); Input.pressed.Clear(); Input.pressed.UnionWith(Input.next); Input.next.Clear();
     }
 
     public static List<MonoBehaviour> Behaviours() =>
@@ -117,7 +114,7 @@ public static partial class Engine
     public static void Physics()
     {
         foreach (var rb in Object.Scene().OfType<Rigidbody>().ToList())
-            if (!rb.isKinematic && rb != null) rb.transform.position += rb.velocity * Time.deltaTime;
+            if (!rb.isKinematic) rb.transform.position += rb.velocity * Time.deltaTime;
         var cols = Object.Scene().OfType<Collider>().Where(c => c.enabled).ToList();
         var now = new HashSet<(Collider, Collider)>();
         foreach (var t in cols.Where(c => c.isTrigger))

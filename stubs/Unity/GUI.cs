@@ -66,12 +66,7 @@ namespace UnityEngine
         public GUIStyle textField { get; } = Make(TextAnchor.UpperLeft, false);
     }
 
-    public sealed class GUILayoutOption
-    {
-        internal readonly string kind;
-        internal readonly float value;
-        internal GUILayoutOption(string kind, float value) { this.kind = kind; this.value = value; }
-    }
+    public sealed class GUILayoutOption { } // layout needs no geometry here, so options hold nothing
 
     public class TextEditor
     {
@@ -138,11 +133,11 @@ namespace UnityEngine
         internal static readonly List<string> clicks = new List<string>();
         public static void Click(string label) => clicks.Add(label); // stand-in: the next non-Repaint Button(label) returns true once
 
-        public static GUILayoutOption Width(float width) => new GUILayoutOption("Width", width);
-        public static GUILayoutOption Height(float height) => new GUILayoutOption("Height", height);
-        public static GUILayoutOption MinHeight(float minHeight) => new GUILayoutOption("MinHeight", minHeight);
-        public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption("ExpandWidth", expand ? 1 : 0);
-        public static GUILayoutOption ExpandHeight(bool expand) => new GUILayoutOption("ExpandHeight", expand ? 1 : 0);
+        public static GUILayoutOption Width(float width) => new GUILayoutOption();
+        public static GUILayoutOption Height(float height) => new GUILayoutOption();
+        public static GUILayoutOption MinHeight(float minHeight) => new GUILayoutOption();
+        public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption();
+        public static GUILayoutOption ExpandHeight(bool expand) => new GUILayoutOption();
 
         // Layout groups need no geometry here.
         public static void BeginHorizontal(params GUILayoutOption[] options) { }
@@ -181,16 +176,5 @@ namespace UnityEngine
             GUI.Record(text);
             return text;
         }
-    }
-
-    public static partial class Engine
-    {
-        // Hooks called by Engine.Reset / Engine.BeginFrame (Engine.cs).
-        static partial void ResetGui()
-        {
-            GUI.ResetState(); GUIUtility.ResetState(); Input.ResetState(); Cursor.ResetState(); Screen.ResetState();
-            AI.NavMesh.ResetState(); SceneManagement.SceneManager.ResetState();
-        }
-        static partial void FrameGui() { GUI.Drawn.Clear(); Input.pressed.Clear(); Input.pressed.UnionWith(Input.next); Input.next.Clear(); }
     }
 }

@@ -75,7 +75,6 @@ public class Object
         else o.dead = true;
     }
 
-    public static T Instantiate<T>(T original) where T : Object => Clone(original, null, false, null);
     public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent, false, null);
     public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => Clone(original, parent, instantiateInWorldSpace, null);
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Clone(original, null, false, (position, rotation));
@@ -190,7 +189,6 @@ public sealed class GameObject : Object
     internal List<Component> comps = new List<Component>();
     internal Transform tr;
     internal bool self = true;
-    public GameObject() : this("New Game Object") { }
     public GameObject(string name) { this.name = name; tr = new Transform { go = this }; comps.Add(tr); }
     public GameObject(string name, params Type[] components) : this(name) { foreach (var t in components) Add(t); }
 

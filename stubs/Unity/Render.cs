@@ -130,9 +130,8 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => colors[name] = value;
         public void SetFloat(string name, float value) => floats[name] = value;
         public void SetTexture(string name, Texture value) => textures[name] = value;
-        // Stand-in readers (real Unity has these too) so hosts/tests can see what was set.
+        // Stand-in reader (real Unity has it too) so hosts/tests can see what was set.
         public Color GetColor(string name) => colors.TryGetValue(name, out var c) ? c : default;
-        public float GetFloat(string name) => floats.TryGetValue(name, out var f) ? f : 0f;
     }
 
     public class Texture : Object

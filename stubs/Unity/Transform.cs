@@ -18,7 +18,7 @@ public class Transform : Component, IEnumerable
     public Vector3 localPosition { get => lp; set => lp = value; }
     public Quaternion localRotation { get => lr; set => lr = value; }
     public Vector3 localScale { get => ls; set => ls = value; }
-    public Transform parent { get => parentT; set => SetParent(value, true); }
+    public Transform parent => parentT;
     public Transform root { get { var t = this; while (t.parentT is not null) t = t.parentT; return t; } }
     public Vector3 position
     {
