@@ -25,7 +25,7 @@ namespace ConsolaCW.Example
             typeof(WeaponsPlugin).Assembly, typeof(Push.Plugin).Assembly, typeof(MortalEnemies.Mortality).Assembly,
         };
 
-        // Starts the game's match, then loads the plug-ins found in these assemblies (the plug-in's first).
+        // Starts the game's match, then loads the plug-ins found in these assemblies (the plug-in's first) and in BepInEx/plugins.
         public static Host Start(string dir, params Assembly[] others)
         {
             Engine.Reset();
@@ -36,7 +36,9 @@ namespace ConsolaCW.Example
             Chainloader.PluginInfos.Clear();
             Match.Start();
             var host = new Host();
-            foreach (Assembly a in new[] { typeof(Plugin).Assembly }.Concat(others))
+            // The DLLs put in BepInEx/plugins are loaded too; the copies of assemblies already loaded resolve to those.
+            IEnumerable<Assembly> installed = Directory.GetFiles(Paths.PluginPath, "*.dll").Select(Assembly.LoadFrom);
+            foreach (Assembly a in new[] { typeof(Plugin).Assembly }.Concat(others).Concat(installed).Distinct())
                 foreach (System.Type t in a.GetTypes().Where(t => typeof(BaseUnityPlugin).IsAssignableFrom(t) && !t.IsAbstract))
                     host.Load(t);
             return host;

@@ -1,5 +1,8 @@
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Photon.Pun;
 using UnityEngine;
 using Xunit;
@@ -205,6 +208,34 @@ namespace ConsolaCW.Tests
             var mortality = m.GetComponent<MortalEnemies.Mortality>();
             Assert.Equal((Infighting.HpFor(m), Infighting.HpFor(m)), (mortality.MaxHealth, mortality.Health));
             Assert.Contains(h.Type("danomonstruos"), l => l.Contains("usa la vida de MortalEnemies"));
+        }
+
+        // dotnet with these arguments in this folder, standard input given; returns standard output.
+        static string Dotnet(string dir, string args, string input = "")
+        {
+            var p = Process.Start(new ProcessStartInfo("dotnet", args) { WorkingDirectory = dir, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true });
+            p.StandardInput.Write(input);
+            p.StandardInput.Close();
+            var err = p.StandardError.ReadToEndAsync();
+            string output = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            Assert.True(p.ExitCode == 0, output + err.Result);
+            return output;
+        }
+
+        static string Root([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), ".."));
+
+        // In its own process: GodMode caches its scan, and an assembly once loaded stays loaded.
+        [Fact]
+        public void Protegerinfinite_InfiniteHealthInstalled_OnSurvivesAMonstersHit_OffDies_GodSaysItIsThere()
+        {
+            string dir = Directory.CreateTempSubdirectory("consolacw").FullName;
+            Dotnet(dir, "build \"" + Root() + "/stubs/InfiniteHealth\" -o BepInEx/plugins");
+            string[] lines = Dotnet(dir, "run --project \"" + Root() + "/example\" --no-build",
+                "god off\nprotegerinfinite on\ndanorecibido 10\nspawn wallo\n\n\n\n\n\n\n\nplayers\nprotegerinfinite off\n\n\nplayers\n").Split('\n');
+            Assert.Contains("Detecté el mod Infinite Health: con él activado ya estás protegido de instakills aunque god esté en off.", lines);
+            Assert.Contains("Protección con Infinite Health: ON", lines);
+            Assert.Equal(new[] { "0: Jugador1 (tú)", "0: Jugador1 (muerto) (tú)" }, lines.Where(l => l.EndsWith("(tú)")));
         }
     }
 }
