@@ -484,9 +484,9 @@ namespace ConsolaCW
                 if (grid != null)
                 {
                     RectTransform area = grid;
-                    // A grid with a ContentSizeFitter grows with its content, so the visible size
-                    // is taken from its parent.
-                    if (grid.GetComponent<ContentSizeFitter>() != null && grid.parent is RectTransform)
+                    // A grid with a ContentSizeFitter, or one in ShopScroller's window, grows with
+                    // its content, so the visible size is taken from its parent.
+                    if (grid.parent is RectTransform && (grid.GetComponent<ContentSizeFitter>() != null || grid.parent.name == "ConsolaCW_ScrollVentana"))
                         area = (RectTransform)grid.parent;
                     GridLayoutGroup g = grid.GetComponent<GridLayoutGroup>();
                     VerticalLayoutGroup lay = grid.GetComponent<VerticalLayoutGroup>();

@@ -35,10 +35,11 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H20_Pages_ShowOnePage_ButtonsTurnAndWrap_NewCategoryStartsAtPageOne()
+        public void H20_Pages_AfterScrolling_ShowOnePage_ButtonsTurnAndWrap_NewCategoryStartsAtPageOne()
         {
             var h = Game.Loaded();
-            h.Type("tienda paginas");
+            h.Type("tienda scroll"); // as in the game: the grid now sits, grown, in the scroll window
+            Assert.Contains("Scroll de tienda: OFF | páginas: ON | casillas por página: auto (6)", h.Type("tienda paginas"));
             string[] all = Listed;
             Assert.Equal(9, all.Length); // the postfix put the whole list back
             ShopPageButton prev = Button(-1), next = Button(1);
