@@ -87,9 +87,9 @@ internal static class Discarded
         Object.DontDestroyOnLoad(holder);
 
         var lines = File.ReadAllLines(layout);
-        // The variant name is the second space-separated field. Every non-blank line needs at
-        // least two fields, or this throws outside the per-variant catch.
-        var variants = lines.Where(l => l.Trim().Length > 0).Select(l => l.Split(' ')[1]).Distinct().ToList();
+        // The variant name is the second space-separated field; blank lines and lines with fewer
+        // fields are skipped.
+        var variants = lines.Where(l => l.Trim().Length > 0 && l.Split(' ').Length > 1).Select(l => l.Split(' ')[1]).Distinct().ToList();
         var count = 0;
         foreach (var variant in variants)
         {

@@ -122,10 +122,7 @@ namespace ConsolaCW
         /// <summary>Partes del cuerpo que cuentan como cabeza.</summary>
         public static bool IsHeadPart(BodypartType t)
         {
-            return t == BodypartType.Head || t == BodypartType.Hip ||
-                   t == BodypartType.UpperLeftArm || t == BodypartType.UpperRightArm ||
-                   t == BodypartType.LowerLeftArm || t == BodypartType.LowerRightArm ||
-                   t == BodypartType.Belly;
+            return t == BodypartType.Head;
         }
 
         private static Vector3? HeadPos(Player p)

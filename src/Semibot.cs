@@ -171,17 +171,20 @@ namespace ConsolaCW
                     }
                     if (want && rig == null)
                     {
-                        // An error while building one player's rig is logged, and the loop goes on
-                        // to the remaining players.
+                        // An error while building one player's rig is logged, the half-built rig
+                        // is removed so a later tick builds it again, and the loop goes on to the
+                        // remaining players.
+                        SemibotRig r = null;
                         try
                         {
-                            var r = p.gameObject.AddComponent<SemibotRig>();
+                            r = p.gameObject.AddComponent<SemibotRig>();
                             r.Style = style;
                             r.Init(p);
                         }
                         catch (Exception e)
                         {
                             Plugin.Log.LogError("[Semibot] no se pudo armar: " + e);
+                            if (r != null) UnityEngine.Object.DestroyImmediate(r);
                         }
                     }
                 }

@@ -212,7 +212,7 @@ namespace ConsolaCW
             prof.Arc(new Vector2(0, len - r1), r1, r1, 0f, 90f, 6);
             var go = MeshPart("Limb", parent, pos, prof.Lathe(1), mat, layer);
             var l = new Limb();
-            l.T = go.transform; l.A = a; l.B = b; l.K = k; l.Max = max;
+            l.T = go.transform; l.A = a; l.B = b; l.K = k; l.Max = max; l.Len = len;
             l.Rest = Quaternion.FromToRotation(Vector3.up, dir);
             l.Leg = dir.y < -0.9f;
             l.Side = dir.x < 0 ? -1 : 1;
@@ -1146,9 +1146,9 @@ namespace ConsolaCW
                 var yawQ = Quaternion.Euler(0f, _yawNow, 0f);
                 var pitchQ = Quaternion.Euler(_pitchNow, 0f, 0f);
                 var pivot = new Vector3(0f, _headY, 0f);
-                // Nodding down pivots on the back rim and nodding up on the front rim, so the head
+                // Nodding down pivots on the front rim and nodding up on the back rim, so the head
                 // tips on its base edge instead of sinking into the body.
-                var rockPivot = new Vector3(0f, _headY, _pitchNow > 0f ? -_headR : _headR);
+                var rockPivot = new Vector3(0f, _headY, _pitchNow > 0f ? _headR : -_headR);
                 _headGrp.localRotation = yawQ * pitchQ;
                 // This is the composition of pitch about rockPivot followed by yaw about pivot. A
                 // point p ends at pivot + yaw·(rock − pitch·rock − pivot) + yaw·pitch·p, and the

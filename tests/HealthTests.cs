@@ -163,6 +163,11 @@ namespace ConsolaCW.Tests
             Click(h);
             g.CallTakeDamage(10f);
             Assert.Equal(max - 80f, Hp(g));
+            h.Run(0.5f);
+            Me.data.lookDirection = (g.refs.ragdoll.GetBodypart(BodypartType.Hip).transform.position - Me.HeadPosition()).normalized;
+            Click(h);
+            g.CallTakeDamage(10f);
+            Assert.Equal(max - 90f, Hp(g)); // aimed at the hip: not a headshot
         }
 
         [Fact]

@@ -122,6 +122,7 @@ namespace ConsolaCW.Tests
             Transform cam = MainCamera.instance.transform;
             h.Type("semibot chico");
             Assert.Equal(Me.HeadPosition(), cam.position);
+            Assert.True(Me.GetComponent<SemibotRig>().HoldPoint(Vector3.zero, out Vector3 tip) && tip.sqrMagnitude > 0f); // the right arm's tip
             h.Type("\u001bq");
             h.Run(1f);
             Transform top = Object.FindObjectsOfType<Transform>().First(t => t.name == "Head Top");
