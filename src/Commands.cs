@@ -80,17 +80,17 @@ internal static class Commands
     /// </summary>
     public static void Run(string line)
     {
-        string[] array = line.Split(new char[1] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-        if (!cmds.TryGetValue(array[0], out var value))
+        string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        if (!cmds.TryGetValue(words[0], out var cmd))
         {
-            Err("Comando desconocido: " + array[0] + "  (usa help)");
+            Err("Comando desconocido: " + words[0] + "  (usa help)");
             return;
         }
         // A command that throws becomes a printed message plus a log entry, which lets any helper
         // abort a command simply by throwing with a readable message.
         try
         {
-            value.Run(array.Skip(1).ToArray());
+            cmd.Run(words.Skip(1).ToArray());
         }
         catch (Exception ex)
         {
@@ -123,41 +123,41 @@ internal static class Commands
     // Sugerencias de autocompletado (estilo consola asistida)
     public static List<Suggestion> Suggest(string text)
     {
-        List<Suggestion> list = new List<Suggestion>();
+        List<Suggestion> suggestions = new List<Suggestion>();
         // Leading blanks are ignored for matching, but the original text is kept for the fallback
         // rows, which insert it unchanged.
-        string text2 = text.TrimStart();
-        if (text2.Length == 0)
+        string trimmed = text.TrimStart();
+        if (trimmed.Length == 0)
         {
-            return list;
+            return suggestions;
         }
         // No space yet means the command word is still being typed. Otherwise everything before
         // the first space is the command and the trimmed rest is the argument filter.
-        int num = text2.IndexOf(' ');
-        if (num < 0)
+        int space = trimmed.IndexOf(' ');
+        if (space < 0)
         {
             // primera palabra: comandos
-            foreach (Cmd item in (from x in cmds.Values
-                                  select new { c = x, s = Math.Max(Score(x.Name, text2), (Score(x.Help, text2) > 0) ? 1 : 0) }
+            foreach (Cmd cmd in (from x in cmds.Values
+                                 select new { c = x, s = Math.Max(Score(x.Name, trimmed), (Score(x.Help, trimmed) > 0) ? 1 : 0) }
                 into x
-                                  where x.s > 0
-                                  orderby x.s descending, x.c.Name
-                                  select x.c).ToList())
+                                 where x.s > 0
+                                 orderby x.s descending, x.c.Name
+                                 select x.c).ToList())
             {
                 // Commands are ranked by name score, and any hit inside the help text counts as 1,
                 // so a word from a description still lists its command; ties sort by name.
-                list.Add(CmdSuggestion(item));
+                suggestions.Add(CmdSuggestion(cmd));
             }
-            return list;
+            return suggestions;
         }
-        string q = text2.Substring(0, num);
-        string arg = text2.Substring(num + 1).Trim();
+        string q = trimmed.Substring(0, space);
+        string arg = trimmed.Substring(space + 1).Trim();
         // An unknown command word produces a single row that re-inserts the text as typed, so
         // accepting it changes nothing.
         if (!cmds.TryGetValue(q, out var c))
         {
-            list.Add(new Suggestion(text, "<color=#f77>" + q + "</color>", "<color=#f77>Comando desconocido.</color> Borra y escribe para ver opciones."));
-            return list;
+            suggestions.Add(new Suggestion(text, "<color=#f77>" + q + "</color>", "<color=#f77>Comando desconocido.</color> Borra y escribe para ver opciones."));
+            return suggestions;
         }
         // The same usage and help detail is reused on every argument row and on the fallback row
         // at the end.
@@ -173,32 +173,31 @@ internal static class Commands
                 // exact match.
                 case "give":
                     {
-                        List<Item> list2 = AllItems();
-                        foreach (Item item2 in (from x in list2.Select(i => new { i, s = Math.Max(Score(((UnityEngine.Object)i).name, arg), (i.displayName != null) ? Score(i.displayName, arg) : 0) })
-                                                where x.s > 0
-                                                orderby x.s descending, ((UnityEngine.Object)x.i).name
-                                                select x.i).ToList())
+                        foreach (Item item in (from x in AllItems().Select(i => new { i, s = Math.Max(Score(i.name, arg), (i.displayName != null) ? Score(i.displayName, arg) : 0) })
+                                               where x.s > 0
+                                               orderby x.s descending, x.i.name
+                                               select x.i).ToList())
                         {
                             // No tag for purchasable items, one tag for items that are spawnable
                             // but not sold, and another for items that are neither.
-                            string text3 = (item2.purchasable ? "" : (item2.spawnable ? "  <color=#fc6>[no tienda]</color>" : "  <color=#f9f>[oculto]</color>"));
-                            list.Add(new Suggestion("give " + ((UnityEngine.Object)item2).name + " ", ((UnityEngine.Object)item2).name, detail + "   <color=#888>| id " + item2.id + " · " + item2.displayName + "</color>" + text3));
+                            string tag = (item.purchasable ? "" : (item.spawnable ? "  <color=#fc6>[no tienda]</color>" : "  <color=#f9f>[oculto]</color>"));
+                            suggestions.Add(new Suggestion("give " + item.name + " ", item.name, detail + "   <color=#888>| id " + item.id + " · " + item.displayName + "</color>" + tag));
                         }
                         break;
                     }
                 case "spawn":
                     {
                         HashSet<string> normalSpawns = NormalSpawns();
-                        foreach (string item3 in (from k in Monsters().Keys
-                                                  where Score(k, arg) > 0
-                                                  orderby Score(k, arg) descending, k
-                                                  select k).ToList())
+                        foreach (string name in (from k in Monsters().Keys
+                                                 where Score(k, arg) > 0
+                                                 orderby Score(k, arg) descending, k
+                                                 select k).ToList())
                         {
                             // A monster is tagged only when at least one RoundSpawner list was
                             // found; with an empty set nothing can be judged, so nothing is
                             // marked.
-                            string text5 = ((normalSpawns.Count > 0 && !normalSpawns.Contains(item3)) ? "  <color=#f9f>[no aparece normalmente]</color>" : "");
-                            list.Add(new Suggestion("spawn " + item3 + " ", item3, detail + text5));
+                            string tag = ((normalSpawns.Count > 0 && !normalSpawns.Contains(name)) ? "  <color=#f9f>[no aparece normalmente]</color>" : "");
+                            suggestions.Add(new Suggestion("spawn " + name + " ", name, detail + tag));
                         }
                         break;
                     }
@@ -207,48 +206,46 @@ internal static class Commands
                 // count.
                 case "repo":
                     {
-                        string[] array2 = new string[2] { "horda", "limpiar" };
-                        foreach (string text3 in array2)
+                        foreach (string word in new[] { "horda", "limpiar" })
                         {
-                            if (Score(text3, arg) > 0)
+                            if (Score(word, arg) > 0)
                             {
-                                list.Add(new Suggestion("repo " + text3, text3, detail));
+                                suggestions.Add(new Suggestion("repo " + word, word, detail));
                             }
                         }
-                        List<RepoCompat.Def> list3 = RepoCompat.Monsters();
-                        foreach (RepoCompat.Def item4 in (from d in list3
-                                                          where Score(d.Id, arg) > 0 || Score(d.Name, arg) > 0
-                                                          orderby Math.Max(Score(d.Id, arg), Score(d.Name, arg)) descending, d.Id
-                                                          select d).ToList())
+                        foreach (RepoCompat.Def def in (from d in RepoCompat.Monsters()
+                                                        where Score(d.Id, arg) > 0 || Score(d.Name, arg) > 0
+                                                        orderby Math.Max(Score(d.Id, arg), Score(d.Name, arg)) descending, d.Id
+                                                        select d).ToList())
                         {
-                            list.Add(new Suggestion("repo " + item4.Id + " ", item4.Id, detail + "   <color=#888>| " + item4.Name + "</color>"));
+                            suggestions.Add(new Suggestion("repo " + def.Id + " ", def.Id, detail + "   <color=#888>| " + def.Name + "</color>"));
                         }
                         break;
                     }
                 // Lists every command whose name matches, alphabetically, without the help-text
                 // matching used for the first word.
                 case "help":
-                    foreach (Cmd item5 in (from k in cmds.Values
-                                           where Score(k.Name, arg) > 0
-                                           orderby k.Name
-                                           select k).ToList())
+                    foreach (Cmd cmd in (from k in cmds.Values
+                                         where Score(k.Name, arg) > 0
+                                         orderby k.Name
+                                         select k).ToList())
                     {
-                        list.Add(new Suggestion("help " + item5.Name, item5.Name, "<color=#7fd>" + item5.Usage + "</color>  <color=#ccc>" + item5.Help + "</color>"));
+                        suggestions.Add(new Suggestion("help " + cmd.Name, cmd.Name, "<color=#7fd>" + cmd.Usage + "</color>  <color=#ccc>" + cmd.Help + "</color>"));
                     }
                     break;
                 // Only players with a network view and an owner appear, by nickname, because the
                 // tp command matches on that nickname.
                 case "tp":
-                    if ((UnityEngine.Object)PlayerHandler.instance != (UnityEngine.Object)null)
+                    if (PlayerHandler.instance != null)
                     {
                         foreach (Player player in PlayerHandler.instance.players)
                         {
-                            if (!((UnityEngine.Object)player == (UnityEngine.Object)null) && !((UnityEngine.Object)player.refs.view == (UnityEngine.Object)null) && player.refs.view.Owner != null)
+                            if (player != null && player.refs.view != null && player.refs.view.Owner != null)
                             {
-                                string nickName2 = player.refs.view.Owner.NickName;
-                                if (Score(nickName2, arg) > 0)
+                                string nickName = player.refs.view.Owner.NickName;
+                                if (Score(nickName, arg) > 0)
                                 {
-                                    list.Add(new Suggestion("tp " + nickName2, nickName2, detail));
+                                    suggestions.Add(new Suggestion("tp " + nickName, nickName, detail));
                                 }
                             }
                         }
@@ -260,12 +257,11 @@ internal static class Commands
                 case "stamina":
                 case "oxygen":
                     {
-                        string[] array3 = new string[2] { "on", "off" };
-                        foreach (string text3 in array3)
+                        foreach (string word in new[] { "on", "off" })
                         {
-                            if (Score(text3, arg) > 0)
+                            if (Score(word, arg) > 0)
                             {
-                                list.Add(new Suggestion(c.Name + " " + text3, text3, detail));
+                                suggestions.Add(new Suggestion(c.Name + " " + word, word, detail));
                             }
                         }
                         break;
@@ -277,11 +273,11 @@ internal static class Commands
         }
         // When nothing matched, one row still re-inserts the typed text and shows the usage and
         // help of the recognised command.
-        if (list.Count == 0)
+        if (suggestions.Count == 0)
         {
-            list.Add(new Suggestion(text, c.Name, detail));
+            suggestions.Add(new Suggestion(text, c.Name, detail));
         }
-        return list;
+        return suggestions;
     }
 
     // ---- utilidades
@@ -291,7 +287,7 @@ internal static class Commands
         // Used both for its result and as a guard: commands that need a match in progress call it
         // first, and Run prints the thrown message.
         Player player = Player.localPlayer;
-        if ((UnityEngine.Object)player == (UnityEngine.Object)null)
+        if (player == null)
         {
             throw new Exception("No hay jugador local (entra a una partida).");
         }
@@ -343,21 +339,21 @@ internal static class Commands
     {
         // Without a main camera it falls back to one metre above the local player's head, which
         // throws through Local when no player exists.
-        Transform transform = (((UnityEngine.Object)MainCamera.instance != (UnityEngine.Object)null) ? MainCamera.instance.transform : null);
-        if ((UnityEngine.Object)transform == (UnityEngine.Object)null)
+        Transform transform = ((MainCamera.instance != null) ? MainCamera.instance.transform : null);
+        if (transform == null)
         {
             return Local().HeadPosition() + Vector3.up;
         }
         RaycastHit hitInfo;
-        Vector3 result = transform.position + transform.forward * dist;
+        Vector3 point = transform.position + transform.forward * dist;
         // If a collider lies within dist along the view, the point is pulled back half a metre
         // from the hit toward the camera. For example, with dist 8 and a wall at 3 m, the point
         // lands 2.5 m out, then is raised 0.5 m.
         if (Physics.Raycast(transform.position, transform.forward, out hitInfo, dist))
         {
-            result = hitInfo.point - transform.forward * 0.5f;
+            point = hitInfo.point - transform.forward * 0.5f;
         }
-        return result + Vector3.up * 0.5f;
+        return point + Vector3.up * 0.5f;
     }
 
     private static bool Toggle(string[] a, bool current)
@@ -367,10 +363,10 @@ internal static class Commands
         {
             return !current;
         }
-        string text = a[0].ToLowerInvariant();
+        string word = a[0].ToLowerInvariant();
         // Only "1", "on", "true" or "si", in any case, give true; every other word gives false, so
         // "off" and typos both switch the feature off.
-        return text == "1" || text == "on" || text == "true" || text == "si";
+        return word == "1" || word == "on" || word == "true" || word == "si";
     }
 
     private static string OnOff(bool b)
@@ -382,48 +378,42 @@ internal static class Commands
 
     private static List<Item> AllItems()
     {
-        ItemDatabase instance = SingletonAsset<ItemDatabase>.Instance;
+        ItemDatabase db = SingletonAsset<ItemDatabase>.Instance;
         // Throws when the database asset or its object list is missing; the filter then drops
         // entries that Unity reports as null or destroyed.
-        if ((UnityEngine.Object)instance == (UnityEngine.Object)null || instance.Objects == null)
+        if (db == null || db.Objects == null)
         {
             throw new Exception("La base de datos de items no está cargada.");
         }
-        return instance.Objects.Where(delegate (Item x)
-        {
-            bool result;
-            UnityEngine.Object obj = (UnityEngine.Object)x;
-            result = obj != (UnityEngine.Object)null;
-            return result;
-        }).ToList();
+        return db.Objects.Where((Item x) => x != null).ToList();
     }
 
     private static Item FindItem(string q)
     {
-        List<Item> list = AllItems();
+        List<Item> items = AllItems();
         // A whole number is looked up only as an id, with no name fallback, so "12" finds id 12
         // even if some item name contains "12".
-        if (int.TryParse(q, out var result))
+        if (int.TryParse(q, out var id))
         {
-            return list.FirstOrDefault((Item x) => x.id == result);
+            return items.FirstOrDefault((Item x) => x.id == id);
         }
         // Next comes an exact case-insensitive match on asset name or display name, which wins
         // over any substring hits.
-        Item item = list.FirstOrDefault((Item x) => string.Equals(((UnityEngine.Object)x).name, q, StringComparison.OrdinalIgnoreCase) || string.Equals(x.displayName, q, StringComparison.OrdinalIgnoreCase));
-        if ((UnityEngine.Object)item != (UnityEngine.Object)null)
+        Item item = items.FirstOrDefault((Item x) => string.Equals(x.name, q, StringComparison.OrdinalIgnoreCase) || string.Equals(x.displayName, q, StringComparison.OrdinalIgnoreCase));
+        if (item != null)
         {
             return item;
         }
         // Last comes a substring search: one hit is returned, several throw with up to 15 names
         // listed, and none returns null for the caller to report.
-        List<Item> list2 = list.Where((Item x) => ((UnityEngine.Object)x).name.IndexOf(q, StringComparison.OrdinalIgnoreCase) >= 0 || (x.displayName != null && x.displayName.IndexOf(q, StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
-        if (list2.Count == 1)
+        List<Item> matches = items.Where((Item x) => x.name.IndexOf(q, StringComparison.OrdinalIgnoreCase) >= 0 || (x.displayName != null && x.displayName.IndexOf(q, StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
+        if (matches.Count == 1)
         {
-            return list2[0];
+            return matches[0];
         }
-        if (list2.Count > 1)
+        if (matches.Count > 1)
         {
-            throw new Exception("Varios items coinciden: " + string.Join(", ", list2.Select(x => ((UnityEngine.Object)x).name).Take(15).ToArray()));
+            throw new Exception("Varios items coinciden: " + string.Join(", ", matches.Select(x => x.name).Take(15).ToArray()));
         }
         return null;
     }
@@ -434,29 +424,28 @@ internal static class Commands
     {
         // Heuristic, in order: any Bot component anywhere makes it a monster; without a PhotonView
         // it never is; with a NavMeshAgent it is.
-        if ((UnityEngine.Object)go.GetComponentInChildren<Bot>(includeInactive: true) != (UnityEngine.Object)null)
+        if (go.GetComponentInChildren<Bot>(includeInactive: true) != null)
         {
             return true;
         }
-        if ((UnityEngine.Object)go.GetComponentInChildren<PhotonView>(includeInactive: true) == (UnityEngine.Object)null)
+        if (go.GetComponentInChildren<PhotonView>(includeInactive: true) == null)
         {
             return false;
         }
-        if ((UnityEngine.Object)go.GetComponentInChildren<NavMeshAgent>(includeInactive: true) != (UnityEngine.Object)null)
+        if (go.GetComponentInChildren<NavMeshAgent>(includeInactive: true) != null)
         {
             return true;
         }
         // Otherwise only the first behaviour whose type name starts with Bot_ or Attacks_, ends
         // with Spawner, or contains Monster decides the result, and PickupSpawner as that first
         // match means not a monster.
-        MonoBehaviour[] componentsInChildren = go.GetComponentsInChildren<MonoBehaviour>(includeInactive: true);
-        foreach (MonoBehaviour monoBehaviour in componentsInChildren)
+        foreach (MonoBehaviour behaviour in go.GetComponentsInChildren<MonoBehaviour>(includeInactive: true))
         {
-            if ((UnityEngine.Object)monoBehaviour == (UnityEngine.Object)null)
+            if (behaviour == null)
             {
                 continue;
             }
-            string name = monoBehaviour.GetType().Name;
+            string name = behaviour.GetType().Name;
             if (name.StartsWith("Bot_") || name.EndsWith("Spawner") || name.StartsWith("Attacks_") || name.Contains("Monster"))
             {
                 return name != "PickupSpawner";
@@ -487,30 +476,28 @@ internal static class Commands
         monsterCache = new Dictionary<string, GameObject>(StringComparer.OrdinalIgnoreCase);
         // Loads every GameObject under any Resources folder; this is the costly step the cache
         // exists to avoid repeating.
-        GameObject[] array = Resources.LoadAll<GameObject>("");
-        foreach (GameObject gameObject in array)
+        foreach (GameObject prefab in Resources.LoadAll<GameObject>(""))
         {
-            if (!((UnityEngine.Object)gameObject == (UnityEngine.Object)null) && !monsterCache.ContainsKey(((UnityEngine.Object)gameObject).name) && LooksLikeMonster(gameObject))
+            if (prefab != null && !monsterCache.ContainsKey(prefab.name) && LooksLikeMonster(prefab))
             {
-                monsterCache[((UnityEngine.Object)gameObject).name] = gameObject;
+                monsterCache[prefab.name] = prefab;
             }
         }
         // Los monstruos en prefabs nuevos (Toolkits) se reconstruyen a partir de
         // sus partes aparte: siempre tienen prioridad.
-        foreach (KeyValuePair<string, GameObject> item in Discarded.Templates)
+        foreach (KeyValuePair<string, GameObject> template in Discarded.Templates)
         {
             // Indexer assignment, so a template replaces any scanned prefab with the same key.
-            monsterCache[item.Key] = item.Value;
+            monsterCache[template.Key] = template.Value;
         }
-        string[] extraMonsterNames = ExtraMonsterNames;
-        foreach (string text in extraMonsterNames)
+        foreach (string path in ExtraMonsterNames)
         {
             // Extra names skip the monster heuristic and only need a PhotonView. They are stored
             // under the loaded prefab's own name and never replace an entry that is already there.
-            GameObject gameObject2 = Resources.Load<GameObject>(text);
-            if (!((UnityEngine.Object)gameObject2 == (UnityEngine.Object)null) && !monsterCache.ContainsKey(((UnityEngine.Object)gameObject2).name) && !((UnityEngine.Object)gameObject2.GetComponentInChildren<PhotonView>(true) == (UnityEngine.Object)null))
+            GameObject prefab = Resources.Load<GameObject>(path);
+            if (prefab != null && !monsterCache.ContainsKey(prefab.name) && prefab.GetComponentInChildren<PhotonView>(true) != null)
             {
-                monsterCache[((UnityEngine.Object)gameObject2).name] = gameObject2;
+                monsterCache[prefab.name] = prefab;
             }
         }
         return monsterCache;
@@ -522,19 +509,18 @@ internal static class Commands
     private static List<string> PrefabsWithBehaviour(string typeName)
     {
         // Matches the exact runtime type name, not a prefix, and lists each prefab name once.
-        List<string> list = new List<string>();
-        GameObject[] array = Resources.LoadAll<GameObject>("");
-        foreach (GameObject gameObject in array)
+        List<string> names = new List<string>();
+        foreach (GameObject prefab in Resources.LoadAll<GameObject>(""))
         {
-            if (!((UnityEngine.Object)gameObject == (UnityEngine.Object)null) && !list.Contains(((UnityEngine.Object)gameObject).name) && gameObject.GetComponentsInChildren<MonoBehaviour>(includeInactive: true).Any((MonoBehaviour m) => (UnityEngine.Object)m != (UnityEngine.Object)null && m.GetType().Name == typeName))
+            if (prefab != null && !names.Contains(prefab.name) && prefab.GetComponentsInChildren<MonoBehaviour>(includeInactive: true).Any((MonoBehaviour m) => m != null && m.GetType().Name == typeName))
             {
-                list.Add(((UnityEngine.Object)gameObject).name);
+                names.Add(prefab.name);
             }
         }
         // Names without "group" sort before those with it, then shorter names first, so callers
         // taking [0] get the plainest single prefab; for example, "Angler" comes before
         // "AnglerGroup".
-        return (from n in list
+        return (from n in names
                 orderby (n.IndexOf("group", StringComparison.OrdinalIgnoreCase) < 0) ? 0 : 1, n.Length
                 select n).ToList();
     }
@@ -542,7 +528,7 @@ internal static class Commands
     private static string PlayerName(Player p)
     {
         // Falls back to "?" when the player, its view or the view's owner is missing.
-        if ((UnityEngine.Object)p != (UnityEngine.Object)null && (UnityEngine.Object)p.refs.view != (UnityEngine.Object)null && p.refs.view.Owner != null)
+        if (p != null && p.refs.view != null && p.refs.view.Owner != null)
         {
             return p.refs.view.Owner.NickName;
         }
@@ -562,29 +548,29 @@ internal static class Commands
     {
         // Returns null and does nothing when the object has no Bot_Infiltrator or no PlayerHandler
         // exists, so SpawnMonster can call it after every spawn.
-        Bot_Infiltrator componentInChildren = ((UnityEngine.Object)go != (UnityEngine.Object)null) ? go.GetComponentInChildren<Bot_Infiltrator>() : null;
-        if ((UnityEngine.Object)componentInChildren == (UnityEngine.Object)null || (UnityEngine.Object)PlayerHandler.instance == (UnityEngine.Object)null)
+        Bot_Infiltrator infiltrator = (go != null) ? go.GetComponentInChildren<Bot_Infiltrator>() : null;
+        if (infiltrator == null || PlayerHandler.instance == null)
         {
             return null;
         }
         // Candidates are living players only; with none, no setup happens.
-        List<Player> list = PlayerHandler.instance.playersAlive.Where((Player p) => (UnityEngine.Object)p != (UnityEngine.Object)null && !p.data.dead).ToList();
-        if (list.Count == 0)
+        List<Player> alive = PlayerHandler.instance.playersAlive.Where((Player p) => p != null && !p.data.dead).ToList();
+        if (alive.Count == 0)
         {
             return null;
         }
         // forcedMimic overrides the random pick. The chase target is drawn from the other players,
         // and with one living player the imitated player is also the target.
-        Player player = forcedMimic ?? list[UnityEngine.Random.Range(0, list.Count)];
-        List<Player> list2 = list.Where((Player p) => (UnityEngine.Object)p != (UnityEngine.Object)player).ToList();
-        Player target = ((list2.Count > 0) ? list2[UnityEngine.Random.Range(0, list2.Count)] : player);
+        Player mimic = forcedMimic ?? alive[UnityEngine.Random.Range(0, alive.Count)];
+        List<Player> others = alive.Where((Player p) => p != mimic).ToList();
+        Player target = ((others.Count > 0) ? others[UnityEngine.Random.Range(0, others.Count)] : mimic);
         // The target is passed first and the imitated player second; the message below reports the
         // same pairing.
-        componentInChildren.Init(target, player);
-        Info("<color=#c9f>Infiltrator imitando a " + PlayerName(player) + " (" + list.Count + " jugador(es) vivos), persigue a " + PlayerName(target) + ".</color>");
+        infiltrator.Init(target, mimic);
+        Info("<color=#c9f>Infiltrator imitando a " + PlayerName(mimic) + " (" + alive.Count + " jugador(es) vivos), persigue a " + PlayerName(target) + ".</color>");
         // Returns the imitated player, which the infiltrator command compares with the caller to
         // word its message.
-        return player;
+        return mimic;
     }
 
     private static GameObject SpawnMonster(string query, int count, bool passive)
@@ -596,50 +582,49 @@ internal static class Commands
             return null;
         }
         Local();
-        Dictionary<string, GameObject> dictionary = Monsters();
+        Dictionary<string, GameObject> monsters = Monsters();
         string name = query;
         // Name resolution: an exact cache key is used as is; otherwise a single key containing the
         // text is adopted, several abort with the list, and none falls back to a raw Resources
         // path.
-        if (!dictionary.ContainsKey(name))
+        if (!monsters.ContainsKey(name))
         {
-            List<string> list = dictionary.Keys.Where((string k) => k.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
-            if (list.Count == 1)
+            List<string> matches = monsters.Keys.Where((string k) => k.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+            if (matches.Count == 1)
             {
-                name = list[0];
+                name = matches[0];
             }
-            else if (list.Count > 1)
+            else if (matches.Count > 1)
             {
-                Err("Varios coinciden: " + string.Join(", ", list.ToArray()));
+                Err("Varios coinciden: " + string.Join(", ", matches.ToArray()));
                 return null;
             }
-            else if ((UnityEngine.Object)Resources.Load<GameObject>(name) == (UnityEngine.Object)null)
+            else if (Resources.Load<GameObject>(name) == null)
             {
                 Err("Monstruo no encontrado: " + name + " (usa monsters)");
                 return null;
             }
         }
-        // Reached with a raw path only when Resources.Load already succeeded above, so value is
-        // the loaded prefab.
-        if (!dictionary.TryGetValue(name, out var value))
+        // Reached with a raw path only when Resources.Load already succeeded above, so prefab is
+        // the one loaded there.
+        if (!monsters.TryGetValue(name, out var prefab))
         {
-            value = Resources.Load<GameObject>(name);
+            prefab = Resources.Load<GameObject>(name);
         }
         else
         {
             // La caché acepta cualquier mayúscula y el pool de Photon no: se usa el nombre del prefab.
-            name = value.name;
+            name = prefab.name;
         }
         // One centre 8 m ahead is shared by all copies, and each copy is jittered up to 1.5 m on x
         // and z.
-        Vector3 vector = SpawnPoint(8f);
+        Vector3 center = SpawnPoint(8f);
         try
         {
             // SurfaceNav is asked to prepare navigation for this prefab at the spot, and a
             // positive return is reported as generated. A failure only warns, and spawning
             // continues.
-            int num = SurfaceNav.EnsureFor(value, vector);
-            if (num > 0)
+            if (SurfaceNav.EnsureFor(prefab, center) > 0)
             {
                 Info("<color=#fc6>No había NavMesh aquí (superficie): generado para que pueda moverse.</color>");
             }
@@ -651,8 +636,8 @@ internal static class Commands
         GameObject result = null;
         for (int i = 0; i < count; i++)
         {
-            Vector3 vector2 = vector + new Vector3(UnityEngine.Random.Range(-1.5f, 1.5f), 0f, UnityEngine.Random.Range(-1.5f, 1.5f));
-            GameObject gameObject;
+            Vector3 position = center + new Vector3(UnityEngine.Random.Range(-1.5f, 1.5f), 0f, UnityEngine.Random.Range(-1.5f, 1.5f));
+            GameObject spawned;
             // The InOwnSpawn flag is raised only around the instantiate call, and the finally
             // lowers it even when instantiation throws.
             MonsterSpawnerCompat.InOwnSpawn = true;
@@ -660,34 +645,34 @@ internal static class Commands
             {
                 // In a room it spawns by resource name over the network, so name must be loadable
                 // as a Resources path; offline it clones the prefab locally.
-                gameObject = (PhotonNetwork.InRoom ? PhotonNetwork.Instantiate(name, vector2, Quaternion.identity) : UnityEngine.Object.Instantiate(value, vector2, Quaternion.identity));
+                spawned = (PhotonNetwork.InRoom ? PhotonNetwork.Instantiate(name, position, Quaternion.identity) : UnityEngine.Object.Instantiate(prefab, position, Quaternion.identity));
             }
             finally
             {
                 MonsterSpawnerCompat.InOwnSpawn = false;
             }
-            if ((UnityEngine.Object)gameObject == (UnityEngine.Object)null)
+            if (spawned == null)
             {
                 continue;
             }
             // Inactive prefabs are activated so their behaviours start running.
-            if (!gameObject.activeSelf)
+            if (!spawned.activeSelf)
             {
-                gameObject.SetActive(true);
+                spawned.SetActive(true);
             }
             // Only the first successful copy is returned; copies that come back null are skipped.
-            if ((UnityEngine.Object)result == (UnityEngine.Object)null)
+            if (result == null)
             {
-                result = gameObject;
+                result = spawned;
             }
             // Passive mode adds PassiveWander, except to objects carrying FanBlower or
             // VacuumPuller.
-            if (passive && (UnityEngine.Object)gameObject.GetComponentInChildren<FanBlower>(true) == (UnityEngine.Object)null && (UnityEngine.Object)gameObject.GetComponentInChildren<VacuumPuller>(true) == (UnityEngine.Object)null)
+            if (passive && spawned.GetComponentInChildren<FanBlower>(true) == null && spawned.GetComponentInChildren<VacuumPuller>(true) == null)
             {
-                gameObject.AddComponent<PassiveWander>();
+                spawned.AddComponent<PassiveWander>();
             }
             // Called for every copy; anything without a Bot_Infiltrator returns early.
-            SetupInfiltrator(gameObject, null);
+            SetupInfiltrator(spawned, null);
         }
         Ok("Spawneado " + count + "x " + name + (passive ? " <color=#9cf>(pasivo: camina, no persigue)</color>" : ""));
         return result;
@@ -702,17 +687,15 @@ internal static class Commands
         HashSet<string> set = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         // The set stays empty until such spawners are loaded, and callers treat an empty set as
         // unknown and mark nothing.
-        RoundSpawner[] array = Resources.FindObjectsOfTypeAll<RoundSpawner>();
-        foreach (RoundSpawner roundSpawner in array)
+        foreach (RoundSpawner spawner in Resources.FindObjectsOfTypeAll<RoundSpawner>())
         {
-            if (roundSpawner.possibleSpawns != null)
+            if (spawner.possibleSpawns != null)
             {
-                GameObject[] array2 = roundSpawner.possibleSpawns;
-                foreach (GameObject gameObject in array2)
+                foreach (GameObject prefab in spawner.possibleSpawns)
                 {
-                    if ((UnityEngine.Object)gameObject != (UnityEngine.Object)null)
+                    if (prefab != null)
                     {
-                        set.Add(((UnityEngine.Object)gameObject).name);
+                        set.Add(prefab.name);
                     }
                 }
             }
@@ -729,15 +712,15 @@ internal static class Commands
         {
             // With a known command name, only its usage and help are printed; any other argument
             // falls through to the full alphabetical list.
-            if (a.Length > 0 && cmds.TryGetValue(a[0], out var value))
+            if (a.Length > 0 && cmds.TryGetValue(a[0], out var cmd))
             {
-                Info(value.Usage + " - " + value.Help);
+                Info(cmd.Usage + " - " + cmd.Help);
             }
             else
             {
-                foreach (Cmd item in cmds.Values.OrderBy((Cmd x) => x.Name))
+                foreach (Cmd c in cmds.Values.OrderBy((Cmd x) => x.Name))
                 {
-                    Info("<color=#7fd>" + item.Usage + "</color>  " + item.Help);
+                    Info("<color=#7fd>" + c.Usage + "</color>  " + c.Help);
                 }
                 Info("Tab autocompleta, flechas = historial.");
             }
@@ -752,25 +735,25 @@ internal static class Commands
         {
             // Clears the three terminal flags on the local player's data and passes its input to
             // G.ResetInput.
-            Player player4 = Player.localPlayer;
-            if ((UnityEngine.Object)player4 != (UnityEngine.Object)null && player4.data != null)
+            Player player = Player.localPlayer;
+            if (player != null && player.data != null)
             {
-                player4.data.hookedIntoTerminal = false;
-                player4.data.isInCostomizeTerminal = false;
-                player4.data.isInTitleCardTerminal = false;
-                if (player4.input != null)
+                player.data.hookedIntoTerminal = false;
+                player.data.isInCostomizeTerminal = false;
+                player.data.isInTitleCardTerminal = false;
+                if (player.input != null)
                 {
-                    G.ResetInput(player4.input);
+                    G.ResetInput(player.input);
                 }
                 // The feedback overlay's Revive is called only for a living player.
-                if (!player4.data.dead && (UnityEngine.Object)UI_Feedback.instance != (UnityEngine.Object)null)
+                if (!player.data.dead && UI_Feedback.instance != null)
                 {
                     UI_Feedback.instance.Revive();
                 }
             }
             // The debug UI is hidden only if one exists and is open.
             DebugUIHandler debugUIHandler = UnityEngine.Object.FindObjectOfType<DebugUIHandler>();
-            if ((UnityEngine.Object)debugUIHandler != (UnityEngine.Object)null && debugUIHandler.IsOpen)
+            if (debugUIHandler != null && debugUIHandler.IsOpen)
             {
                 debugUIHandler.Hide();
             }
@@ -794,9 +777,9 @@ internal static class Commands
             {
                 ShopPages.PerPageCfg.Value = 0;
             }
-            else if (a.Length > 0 && int.TryParse(a[0], out var result))
+            else if (a.Length > 0 && int.TryParse(a[0], out var perPage))
             {
-                ShopPages.PerPageCfg.Value = Mathf.Clamp(result, 3, 60);
+                ShopPages.PerPageCfg.Value = Mathf.Clamp(perPage, 3, 60);
             }
             else
             {
@@ -854,9 +837,9 @@ internal static class Commands
         });
         Add("heal", "heal", "Te cura al máximo", delegate
         {
-            Player player3 = Local();
+            Player player = Local();
             // Sets health to the shared maximum from PlayerData directly.
-            player3.data.health = Player.PlayerData.maxHealth;
+            player.data.health = Player.PlayerData.maxHealth;
             Ok("Curado.");
         });
         Add("kill", "kill", "Te mata (aunque tengas god o Infinite Health)", delegate
@@ -879,11 +862,11 @@ internal static class Commands
                 }
                 else
                 {
-                    foreach (Player player2 in PlayerHandler.instance.players)
+                    foreach (Player player in PlayerHandler.instance.players)
                     {
-                        if ((UnityEngine.Object)player2 != (UnityEngine.Object)null && player2.data.dead)
+                        if (player != null && player.data.dead)
                         {
-                            player2.CallRevive();
+                            player.CallRevive();
                         }
                     }
                     Ok("Todos revividos.");
@@ -902,7 +885,7 @@ internal static class Commands
         });
         Add("players", "players", "Lista de jugadores", delegate
         {
-            if ((UnityEngine.Object)PlayerHandler.instance == (UnityEngine.Object)null)
+            if (PlayerHandler.instance == null)
             {
                 Err("No hay partida.");
             }
@@ -910,14 +893,14 @@ internal static class Commands
             {
                 // The index counts only non-null players, the same filtering tp applies, so "tp 2"
                 // reaches the third listed player.
-                int num = 0;
+                int index = 0;
                 foreach (Player player in PlayerHandler.instance.players)
                 {
-                    if (!((UnityEngine.Object)player == (UnityEngine.Object)null))
+                    if (player != null)
                     {
                         // Shows the network nickname when available, otherwise the object's name.
-                        string text = (((UnityEngine.Object)player.refs.view != (UnityEngine.Object)null && player.refs.view.Owner != null) ? player.refs.view.Owner.NickName : ((UnityEngine.Object)player).name);
-                        Info(num++ + ": " + text + (player.data.dead ? " <color=#f77>(muerto)</color>" : "") + (player.IsLocal ? " (tú)" : ""));
+                        string name = ((player.refs.view != null && player.refs.view.Owner != null) ? player.refs.view.Owner.NickName : player.name);
+                        Info(index++ + ": " + name + (player.data.dead ? " <color=#f77>(muerto)</color>" : "") + (player.IsLocal ? " (tú)" : ""));
                     }
                 }
             }
@@ -932,20 +915,20 @@ internal static class Commands
             {
                 // The whole argument string is the query, so nicknames with spaces work.
                 string q = Rest(a, 0);
-                List<Player> list = PlayerHandler.instance.players.Where((Player x) => (UnityEngine.Object)x != (UnityEngine.Object)null).ToList();
+                List<Player> players = PlayerHandler.instance.players.Where((Player x) => x != null).ToList();
                 Player player = null;
-                int result;
+                int index;
                 // A number in range is taken as a list index; otherwise the first nickname
                 // containing the text, case-insensitively, is used.
-                if (int.TryParse(q, out result) && result >= 0 && result < list.Count)
+                if (int.TryParse(q, out index) && index >= 0 && index < players.Count)
                 {
-                    player = list[result];
+                    player = players[index];
                 }
                 else
                 {
-                    player = list.FirstOrDefault((Player x) => (UnityEngine.Object)x.refs.view != (UnityEngine.Object)null && x.refs.view.Owner != null && !(x.refs.view.Owner.NickName.IndexOf(q, StringComparison.OrdinalIgnoreCase) < 0));
+                    player = players.FirstOrDefault((Player x) => x.refs.view != null && x.refs.view.Owner != null && x.refs.view.Owner.NickName.IndexOf(q, StringComparison.OrdinalIgnoreCase) >= 0);
                 }
-                if ((UnityEngine.Object)player == (UnityEngine.Object)null)
+                if (player == null)
                 {
                     Err("Jugador no encontrado.");
                 }
@@ -964,21 +947,21 @@ internal static class Commands
         Add("items", "items [filtro]", "Lista TODOS los items del juego (incluye ocultos/no comprables)", delegate (string[] a)
         {
             // An empty filter lists every item, sorted by id.
-            string text2 = Rest(a, 0);
-            List<Item> list3 = AllItems().OrderBy((Item x) => x.id).ToList();
-            int num2 = 0;
-            foreach (Item item in list3)
+            string filter = Rest(a, 0);
+            List<Item> items = AllItems().OrderBy((Item x) => x.id).ToList();
+            int count = 0;
+            foreach (Item item in items)
             {
                 // Matches the filter against the asset name or the display name,
                 // case-insensitively.
-                if (text2.Length <= 0 || ((UnityEngine.Object)item).name.IndexOf(text2, StringComparison.OrdinalIgnoreCase) >= 0 || (item.displayName != null && item.displayName.IndexOf(text2, StringComparison.OrdinalIgnoreCase) >= 0))
+                if (filter.Length <= 0 || item.name.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0 || (item.displayName != null && item.displayName.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0))
                 {
-                    string text3 = (item.purchasable ? "" : (item.spawnable ? " <color=#fc6>[no tienda]</color>" : " <color=#f9f>[oculto]</color>"));
-                    Info(item.id + ": " + ((UnityEngine.Object)item).name + " <color=#888>(" + item.displayName + ")</color>" + text3);
-                    num2++;
+                    string tag = (item.purchasable ? "" : (item.spawnable ? " <color=#fc6>[no tienda]</color>" : " <color=#f9f>[oculto]</color>"));
+                    Info(item.id + ": " + item.name + " <color=#888>(" + item.displayName + ")</color>" + tag);
+                    count++;
                 }
             }
-            Ok(num2 + " items. Usa: give <nombre|id> [cantidad]");
+            Ok(count + " items. Usa: give <nombre|id> [cantidad]");
         });
         Add("give", "give <nombre|id> [cantidad]", "Spawnea un item delante tuyo", delegate (string[] a)
         {
@@ -990,33 +973,33 @@ internal static class Commands
             {
                 // A trailing integer counts as the amount only when there are at least two words,
                 // so "give 5" means item id 5 and "give lamp 3" means three lamps.
-                int result2 = 1;
-                string q2 = Rest(a, 0);
-                if (a.Length > 1 && int.TryParse(a[a.Length - 1], out result2))
+                int amount = 1;
+                string q = Rest(a, 0);
+                if (a.Length > 1 && int.TryParse(a[a.Length - 1], out amount))
                 {
-                    q2 = Rest(a.Take(a.Length - 1).ToArray(), 0);
+                    q = Rest(a.Take(a.Length - 1).ToArray(), 0);
                 }
                 else
                 {
-                    result2 = 1;
+                    amount = 1;
                 }
                 // The amount is clamped to 1..50.
-                result2 = Mathf.Clamp(result2, 1, 50);
-                Item item2 = FindItem(q2);
-                if ((UnityEngine.Object)item2 == (UnityEngine.Object)null)
+                amount = Mathf.Clamp(amount, 1, 50);
+                Item item = FindItem(q);
+                if (item == null)
                 {
-                    Err("Item no encontrado: " + q2 + " (usa items)");
+                    Err("Item no encontrado: " + q + " (usa items)");
                 }
                 else
                 {
-                    Player player4 = Local();
-                    for (int i = 0; i < result2; i++)
+                    Player player = Local();
+                    for (int i = 0; i < amount; i++)
                     {
                         // Each pickup gets a fresh Guid and its own point 2 m ahead, jittered
                         // within 0.3 m, so copies do not stack exactly.
-                        player4.RequestCreatePickup(item2, new ItemInstanceData(Guid.NewGuid()), SpawnPoint(2f) + UnityEngine.Random.insideUnitSphere * 0.3f, Quaternion.identity);
+                        player.RequestCreatePickup(item, new ItemInstanceData(Guid.NewGuid()), SpawnPoint(2f) + UnityEngine.Random.insideUnitSphere * 0.3f, Quaternion.identity);
                     }
-                    Ok("Spawneado " + result2 + "x " + ((UnityEngine.Object)item2).name);
+                    Ok("Spawneado " + amount + "x " + item.name);
                 }
             }
         });
@@ -1025,25 +1008,25 @@ internal static class Commands
 
         Add("monsters", "monsters [filtro]", "Lista TODOS los monstruos en los archivos (marca los descartados)", delegate (string[] a)
         {
-            string text = Rest(a, 0);
+            string filter = Rest(a, 0);
             // Looked up once per command; an empty set means no tags are printed and the hint
             // below is shown.
-            HashSet<string> hashSet2 = NormalSpawns();
-            int num3 = 0;
-            foreach (string item in Monsters().Keys.OrderBy((string x) => x))
+            HashSet<string> normal = NormalSpawns();
+            int count = 0;
+            foreach (string name in Monsters().Keys.OrderBy((string x) => x))
             {
-                if (text.Length <= 0 || item.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
+                if (filter.Length <= 0 || name.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    string text2 = ((hashSet2.Count == 0) ? "" : (hashSet2.Contains(item) ? "" : " <color=#f9f>[no aparece normalmente]</color>"));
-                    Info(item + text2);
-                    num3++;
+                    string tag = ((normal.Count == 0) ? "" : (normal.Contains(name) ? "" : " <color=#f9f>[no aparece normalmente]</color>"));
+                    Info(name + tag);
+                    count++;
                 }
             }
-            if (hashSet2.Count == 0)
+            if (normal.Count == 0)
             {
                 Info("<color=#888>(entra al Viejo Mundo para marcar cuáles no aparecen normalmente)</color>");
             }
-            Ok(num3 + " monstruos. Usa: spawn <nombre> [cantidad]");
+            Ok(count + " monstruos. Usa: spawn <nombre> [cantidad]");
         });
         Add("spawn", "spawn <nombre> [cantidad] [pasivo]", "Spawnea un monstruo delante tuyo. 'pasivo' = camina por ahí y no te persigue", delegate (string[] a)
         {
@@ -1064,12 +1047,12 @@ internal static class Commands
         {
             // "alto"/"tall" selects mode 1, "chico"/"small"/"normal" selects mode 0, and anything
             // else goes through Toggle against the current state.
-            string text = ((a.Length != 0) ? a[0].ToLowerInvariant() : "");
-            if (text == "alto" || text == "tall")
+            string word = ((a.Length != 0) ? a[0].ToLowerInvariant() : "");
+            if (word == "alto" || word == "tall")
             {
                 Semibot.SetLocal(true, 1);
             }
-            else if (text == "chico" || text == "small" || text == "normal")
+            else if (word == "chico" || word == "small" || word == "normal")
             {
                 Semibot.SetLocal(true, 0);
             }
@@ -1103,30 +1086,30 @@ internal static class Commands
             }
             else
             {
-                List<RepoCompat.Def> list8 = RepoCompat.Monsters();
+                List<RepoCompat.Def> defs = RepoCompat.Monsters();
                 // Listing needs no host rights and prints each definition's id and name.
                 if (a.Length == 0)
                 {
-                    if (list8.Count == 0)
+                    if (defs.Count == 0)
                     {
                         Err("ContentRepo todavía no cargó sus monstruos (entra a una partida).");
                         return;
                     }
-                    foreach (RepoCompat.Def item10 in list8)
+                    foreach (RepoCompat.Def def in defs)
                     {
-                        Info("<color=#7fd>" + item10.Id + "</color>  " + item10.Name);
+                        Info("<color=#7fd>" + def.Id + "</color>  " + def.Name);
                     }
-                    Ok(list8.Count + " monstruos de ContentRepo. Usa: repo <nombre> [cantidad], repo horda, repo limpiar");
+                    Ok(defs.Count + " monstruos de ContentRepo. Usa: repo <nombre> [cantidad], repo horda, repo limpiar");
                 }
                 else if (CanHostAction())
                 {
-                    string text = a[0].ToLowerInvariant();
-                    if (text == "horda" || text == "horde")
+                    string word = a[0].ToLowerInvariant();
+                    if (word == "horda" || word == "horde")
                     {
                         RepoCompat.Horde();
                         Ok("Horda de ContentRepo pedida (solo funciona abajo, en el Viejo Mundo: lejos de la campana).");
                     }
-                    else if (text == "limpiar" || text == "clear")
+                    else if (word == "limpiar" || word == "clear")
                     {
                         // Clearing passes the caller's head position.
                         RepoCompat.Clear(Local().HeadPosition());
@@ -1136,34 +1119,34 @@ internal static class Commands
                     {
                         // RepoCompat.Find resolves the typed word against the loaded definitions;
                         // a null result is reported.
-                        RepoCompat.Def def2 = RepoCompat.Find(list8, a[0]);
-                        if (def2 == null)
+                        RepoCompat.Def def = RepoCompat.Find(defs, a[0]);
+                        if (def == null)
                         {
                             Err("No encontré '" + a[0] + "' en ContentRepo. Escribe 'repo' para ver la lista.");
                         }
                         else
                         {
                             // The count is clamped to 1..20.
-                            int num10 = Mathf.Clamp(I(a, 1, 1), 1, 20);
-                            Vector3 vector4 = SpawnPoint(7f);
-                            Vector3 vector5 = Local().HeadPosition();
+                            int count = Mathf.Clamp(I(a, 1, 1), 1, 20);
+                            Vector3 center = SpawnPoint(7f);
+                            Vector3 head = Local().HeadPosition();
                             Transform transform = ((MainCamera.instance != null) ? MainCamera.instance.transform : null);
-                            Vector3 vector6 = ((transform != null) ? Vector3.ProjectOnPlane(transform.right, Vector3.up).normalized : Vector3.right);
-                            for (int num11 = 0; num11 < num10; num11++)
+                            Vector3 right = ((transform != null) ? Vector3.ProjectOnPlane(transform.right, Vector3.up).normalized : Vector3.right);
+                            for (int i = 0; i < count; i++)
                             {
                                 // Copies form a row along the camera's horizontal right vector, 2
                                 // m apart and centred on the spawn point; for 3 copies the offsets
                                 // are -2, 0 and +2 m.
-                                Vector3 position = vector4 + vector6 * ((float)num11 - (float)(num10 - 1) * 0.5f) * 2f;
+                                Vector3 position = center + right * (i - (count - 1) * 0.5f) * 2f;
                                 // Each copy turns to face the caller's head on the horizontal
                                 // plane.
-                                Vector3 forward = Vector3.ProjectOnPlane(vector5 - position, Vector3.up);
+                                Vector3 forward = Vector3.ProjectOnPlane(head - position, Vector3.up);
                                 // When a copy is within 0.1 m of the head horizontally, its yaw
                                 // falls back to 0.
                                 float rot = ((forward.sqrMagnitude > 0.01f) ? Quaternion.LookRotation(forward).eulerAngles.y : 0f);
-                                RepoCompat.Spawn(def2.Index, position, rot);
+                                RepoCompat.Spawn(def.Index, position, rot);
                             }
-                            Ok("Spawneado: " + def2.Name + ((num10 > 1) ? (" x" + num10) : ""));
+                            Ok("Spawneado: " + def.Name + ((count > 1) ? (" x" + count) : ""));
                         }
                     }
                 }
@@ -1174,17 +1157,17 @@ internal static class Commands
         {
             // Passive unless the word "agresivo" appears anywhere.
             bool passive = !a.Any((string x) => x.ToLowerInvariant() == "agresivo");
-            int num8 = 1;
+            int count = 1;
             // Every integer word overwrites the count, so the last one wins, clamped to 1..20.
-            foreach (string text2 in a)
+            foreach (string word in a)
             {
-                if (int.TryParse(text2, out var result3))
+                if (int.TryParse(word, out var n))
                 {
-                    num8 = Mathf.Clamp(result3, 1, 20);
+                    count = Mathf.Clamp(n, 1, 20);
                 }
             }
             // Maps Spanish words and alternate spellings to the key words used in prefab names.
-            Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+            Dictionary<string, string> aliases = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
             {
                 { "batidor", "wisk" },
                 { "whisk", "wisk" },
@@ -1194,55 +1177,53 @@ internal static class Commands
                 { "aspiradora", "vaccuum" },
                 { "vacuum", "vaccuum" }
             };
-            string kind = a.Select((string x) => x.ToLowerInvariant()).FirstOrDefault((string x) => dictionary.ContainsKey(x) || x == "todos" || x == "wisk" || x == "fan" || x == "hammer" || x == "iron" || x == "vaccuum");
+            string kind = a.Select((string x) => x.ToLowerInvariant()).FirstOrDefault((string x) => aliases.ContainsKey(x) || x == "todos" || x == "wisk" || x == "fan" || x == "hammer" || x == "iron" || x == "vaccuum");
             // An alias is then swapped for its key word.
-            if (kind != null && dictionary.ContainsKey(kind))
+            if (kind != null && aliases.ContainsKey(kind))
             {
-                kind = dictionary[kind];
+                kind = aliases[kind];
             }
             // Candidates are cached monster names starting with "toolkit" that do not contain
             // "group", sorted.
-            List<string> list12 = Monsters().Keys.Where((string k) => k.StartsWith("toolkit", StringComparison.OrdinalIgnoreCase) && k.IndexOf("group", StringComparison.OrdinalIgnoreCase) < 0).OrderBy((string k) => k).ToList();
-            if (list12.Count == 0)
+            List<string> toolkits = Monsters().Keys.Where((string k) => k.StartsWith("toolkit", StringComparison.OrdinalIgnoreCase) && k.IndexOf("group", StringComparison.OrdinalIgnoreCase) < 0).OrderBy((string k) => k).ToList();
+            if (toolkits.Count == 0)
             {
                 Err("No encontré ningún Toolkit en los archivos.");
             }
             else
             {
-                List<string> list13;
+                List<string> chosen;
                 if (kind == "todos")
                 {
-                    list13 = list12;
+                    chosen = toolkits;
                 }
                 else if (kind != null)
                 {
-                    list13 = list12.Where((string k) => k.IndexOf(kind, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+                    chosen = toolkits.Where((string k) => k.IndexOf(kind, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
                 }
                 else
                 {
                     // With no kind, it picks the first name containing "wisk", or failing that the
                     // first candidate.
-                    List<string> list14 = new List<string>();
-                    list14.Add(list12.FirstOrDefault((string k) => k.IndexOf("wisk", StringComparison.OrdinalIgnoreCase) >= 0) ?? list12[0]);
-                    list13 = list14;
+                    chosen = new List<string> { toolkits.FirstOrDefault((string k) => k.IndexOf("wisk", StringComparison.OrdinalIgnoreCase) >= 0) ?? toolkits[0] };
                 }
-                if (list13.Count == 0)
+                if (chosen.Count == 0)
                 {
-                    Err("No existe ese Toolkit en esta versión. Disponibles: " + string.Join(", ", list12.ToArray()));
+                    Err("No existe ese Toolkit en esta versión. Disponibles: " + string.Join(", ", toolkits.ToArray()));
                 }
                 else
                 {
-                    foreach (string item11 in list13)
+                    foreach (string name in chosen)
                     {
-                        // Each chosen prefab spawns num8 times through SpawnMonster, which repeats
+                        // Each chosen prefab spawns count times through SpawnMonster, which repeats
                         // the host check per prefab.
-                        SpawnMonster(item11, num8, passive);
+                        SpawnMonster(name, count, passive);
                     }
                     // The list of alternatives is printed only when no kind was given and there is
                     // more than one.
-                    if (kind == null && list12.Count > 1)
+                    if (kind == null && toolkits.Count > 1)
                     {
-                        Info("<color=#888>Otros: " + string.Join(", ", list12.ToArray()) + "  (ej: toolkit fan, toolkit todos)</color>");
+                        Info("<color=#888>Otros: " + string.Join(", ", toolkits.ToArray()) + "  (ej: toolkit fan, toolkit todos)</color>");
                     }
                 }
             }
@@ -1254,8 +1235,8 @@ internal static class Commands
         {
             // Only prefabs whose components include the exact Bot_Ghost type qualify; the first in
             // PrefabsWithBehaviour order is spawned.
-            List<string> list9 = PrefabsWithBehaviour("Bot_Ghost");
-            if (list9.Count == 0)
+            List<string> ghosts = PrefabsWithBehaviour("Bot_Ghost");
+            if (ghosts.Count == 0)
             {
                 Err("El código del fantasma (Bot_Ghost) existe, pero su modelo no está en los archivos del juego. No se puede spawnear.");
             }
@@ -1263,10 +1244,10 @@ internal static class Commands
             {
                 // Only the Spanish word "pasivo" is recognised here.
                 bool passive = a.Any((string x) => x.ToLowerInvariant() == "pasivo");
-                SpawnMonster(list9[0], 1, passive);
-                if (list9.Count > 1)
+                SpawnMonster(ghosts[0], 1, passive);
+                if (ghosts.Count > 1)
                 {
-                    Info("Otros con Bot_Ghost: " + string.Join(", ", list9.Skip(1).ToArray()));
+                    Info("Otros con Bot_Ghost: " + string.Join(", ", ghosts.Skip(1).ToArray()));
                 }
                 Info("<color=#888>Apúntale con la linterna: se asusta con la luz.</color>");
             }
@@ -1275,31 +1256,31 @@ internal static class Commands
         {
             // Both lookups run before the host check; an empty Angler list ends the command with
             // an explanation.
-            List<string> list7 = PrefabsWithBehaviour("Bot_Angler");
-            List<string> list8 = PrefabsWithBehaviour("Bot_AnglerMimic");
-            if (list7.Count == 0)
+            List<string> anglers = PrefabsWithBehaviour("Bot_Angler");
+            List<string> mimics = PrefabsWithBehaviour("Bot_AnglerMimic");
+            if (anglers.Count == 0)
             {
                 Err("El código del Angler (Bot_Angler) y su mimic (Bot_AnglerMimic) están en el juego, junto con sus sonidos, pero el modelo/prefab 'Angler' y 'AnglerMimic' NO viene en los archivos. No se puede spawnear.");
             }
             else if (CanHostAction())
             {
-                GameObject gameObject3 = SpawnMonster(list7[0], 1, passive: false);
-                if ((UnityEngine.Object)gameObject3 != (UnityEngine.Object)null && list8.Count > 0)
+                GameObject angler = SpawnMonster(anglers[0], 1, passive: false);
+                if (angler != null && mimics.Count > 0)
                 {
-                    Bot_Angler componentInChildren = gameObject3.GetComponentInChildren<Bot_Angler>();
+                    Bot_Angler bot = angler.GetComponentInChildren<Bot_Angler>();
                     // A mimic is created only when the spawned Angler has none assigned.
-                    if ((UnityEngine.Object)componentInChildren != (UnityEngine.Object)null && (UnityEngine.Object)componentInChildren.mimic == (UnityEngine.Object)null)
+                    if (bot != null && bot.mimic == null)
                     {
                         // Placed 10 m ahead of the Angler along its forward axis and 1 m up.
-                        Vector3 position = gameObject3.transform.position + gameObject3.transform.forward * 10f + Vector3.up;
+                        Vector3 position = angler.transform.position + angler.transform.forward * 10f + Vector3.up;
                         // Offline, the mimic prefab is loaded by the same name and cloned locally.
-                        GameObject gameObject4 = (PhotonNetwork.InRoom ? PhotonNetwork.Instantiate(list8[0], position, Quaternion.identity) : UnityEngine.Object.Instantiate(Resources.Load<GameObject>(list8[0]), position, Quaternion.identity));
-                        DefaultNamespace.Bot_AnglerMimic componentInChildren2 = ((gameObject4 != (UnityEngine.Object)null) ? gameObject4.GetComponentInChildren<DefaultNamespace.Bot_AnglerMimic>() : null);
-                        if ((UnityEngine.Object)componentInChildren2 != (UnityEngine.Object)null)
+                        GameObject mimic = (PhotonNetwork.InRoom ? PhotonNetwork.Instantiate(mimics[0], position, Quaternion.identity) : UnityEngine.Object.Instantiate(Resources.Load<GameObject>(mimics[0]), position, Quaternion.identity));
+                        DefaultNamespace.Bot_AnglerMimic mimicBot = ((mimic != null) ? mimic.GetComponentInChildren<DefaultNamespace.Bot_AnglerMimic>() : null);
+                        if (mimicBot != null)
                         {
                             // Linked to the Angler through AssignAngler when the new object
                             // carries a Bot_AnglerMimic.
-                            componentInChildren2.AssignAngler(componentInChildren);
+                            mimicBot.AssignAngler(bot);
                         }
                     }
                     Ok("Angler + mimic spawneados. No sigas al que no tiene cara...");
@@ -1341,22 +1322,21 @@ internal static class Commands
         });
         Add("danorecibido", "danorecibido [mult] [on/off]", "Multiplica el daño que recibes (1 = normal) y activa/desactiva el limitador de golpes seguidos", delegate (string[] a)
         {
-            string[] array4 = a;
             // Each word is handled on its own: "on" and "off" set the limiter, and any other word
             // is read as the multiplier.
-            foreach (string text2 in array4)
+            foreach (string word in a)
             {
-                switch (text2)
+                switch (word)
                 {
                     case "on":
                     case "off":
-                        DamageLimiter.Enabled = text2 == "on";
+                        DamageLimiter.Enabled = word == "on";
                         break;
                     default:
                         // The multiplier is clamped to 0..10, with unparsable words giving 1, and
                         // the last multiplier wins; "danorecibido 2 off" gives x2 with the limiter
                         // off.
-                        DamageLimiter.PlayerMult = Mathf.Clamp(F(new string[1] { text2 }, 0, 1f), 0f, 10f);
+                        DamageLimiter.PlayerMult = Mathf.Clamp(F(new[] { word }, 0, 1f), 0f, 10f);
                         break;
                 }
             }
@@ -1386,21 +1366,21 @@ internal static class Commands
         Add("vidas", "vidas", "Muestra la vida de los monstruos cercanos", delegate
         {
             Player me = Local();
-            int num2 = 0;
+            int count = 0;
             // Monsters are found as Player objects with ai set and data present; the 15 nearest to
             // the caller are listed.
-            foreach (Player item in (from p in UnityEngine.Object.FindObjectsOfType<Player>()
-                                     where (UnityEngine.Object)p != (UnityEngine.Object)null && p.ai && p.data != null
-                                     orderby Vector3.Distance(G.Center(p), G.Center(me))
-                                     select p).Take(15))
+            foreach (Player monster in (from p in UnityEngine.Object.FindObjectsOfType<Player>()
+                                        where p != null && p.ai && p.data != null
+                                        orderby Vector3.Distance(G.Center(p), G.Center(me))
+                                        select p).Take(15))
             {
-                float num3 = Vector3.Distance(G.Center(item), G.Center(me));
+                float dist = Vector3.Distance(G.Center(monster), G.Center(me));
                 // "(Clone)" is stripped from the root name, current HP is rounded up, and distance
                 // is rounded to whole metres.
-                Info(((UnityEngine.Object)item.transform.root).name.Replace("(Clone)", "") + ": " + (item.data.dead ? "<color=#f77>muerto</color>" : (Mathf.CeilToInt(Infighting.CurrentHp(item)) + " / " + Infighting.HpFor(item))) + " <color=#888>(" + Mathf.RoundToInt(num3) + " m)</color>");
-                num2++;
+                Info(monster.transform.root.name.Replace("(Clone)", "") + ": " + (monster.data.dead ? "<color=#f77>muerto</color>" : (Mathf.CeilToInt(Infighting.CurrentHp(monster)) + " / " + Infighting.HpFor(monster))) + " <color=#888>(" + Mathf.RoundToInt(dist) + " m)</color>");
+                count++;
             }
-            if (num2 == 0)
+            if (count == 0)
             {
                 Info("No hay monstruos.");
             }
@@ -1409,29 +1389,28 @@ internal static class Commands
         {
             // The whole report goes to the log at once, then it is printed to the console line by
             // line.
-            string text = LightDiag.Report();
-            Plugin.Log.LogInfo(text);
-            string[] array = text.Split('\n');
-            foreach (string text2 in array)
+            string report = LightDiag.Report();
+            Plugin.Log.LogInfo(report);
+            foreach (string line in report.Split('\n'))
             {
-                Info("<color=#888>" + text2 + "</color>");
+                Info("<color=#888>" + line + "</color>");
             }
         });
 
         Add("arreglarmano", "arreglarmano", "Destraba la mano si quedó agarrando un objeto fantasma (ej. la cámara de ContentPOVs)", delegate
         {
-            Player player5 = Local();
+            Player player = Local();
             // When FixHand reports nothing changed but an item is still held, the held item is
             // cleared and counted as fixed.
-            bool num20 = Patches.FixHand(player5);
-            if (!num20 && (UnityEngine.Object)player5.data.currentItem != (UnityEngine.Object)null)
+            bool fixedHand = Patches.FixHand(player);
+            if (!fixedHand && player.data.currentItem != null)
             {
-                player5.data.currentItem = null;
-                num20 = true;
+                player.data.currentItem = null;
+                fixedHand = true;
             }
             // The slot selection is reset to -1 in every case.
-            player5.data.selectedItemSlot = -1;
-            Ok(num20 ? "Mano destrabada. Vuelve a elegir un objeto (1, 2, 3)." : "Tu mano estaba bien; reinicié la selección de objeto.");
+            player.data.selectedItemSlot = -1;
+            Ok(fixedHand ? "Mano destrabada. Vuelve a elegir un objeto (1, 2, 3)." : "Tu mano estaba bien; reinicié la selección de objeto.");
         });
         Add("spawnerkill", "spawnerkill [cadaver/borrar]", "Kill del Monster Spawner: matar dejando cadáver (para todos) o borrar como antes", delegate (string[] a)
         {
@@ -1464,12 +1443,12 @@ internal static class Commands
             // it; turning it on changes no renderers here.
             if (!Patches.MimeSmooth)
             {
-                foreach (BlinkRenderer item in UnityEngine.Object.FindObjectsOfType<BlinkRenderer>())
+                foreach (BlinkRenderer blink in UnityEngine.Object.FindObjectsOfType<BlinkRenderer>())
                 {
-                    Player componentInParent = ((Component)item).GetComponentInParent<Player>();
-                    if ((UnityEngine.Object)componentInParent != (UnityEngine.Object)null && componentInParent.refs != null && (UnityEngine.Object)componentInParent.refs.bodyMeshRenderer != (UnityEngine.Object)null)
+                    Player player = blink.GetComponentInParent<Player>();
+                    if (player != null && player.refs != null && player.refs.bodyMeshRenderer != null)
                     {
-                        ((Renderer)componentInParent.refs.bodyMeshRenderer).enabled = false;
+                        player.refs.bodyMeshRenderer.enabled = false;
                     }
                 }
             }
@@ -1497,9 +1476,9 @@ internal static class Commands
             // gives push 60 and blast 28.
             if (a.Length > 0)
             {
-                float num19 = Mathf.Clamp(F(a, 0, 1f), 0.1f, 10f);
-                FanBlower.PushForce = 30f * num19;
-                FanBlower.BlastForce = 14f * num19;
+                float strength = Mathf.Clamp(F(a, 0, 1f), 0.1f, 10f);
+                FanBlower.PushForce = 30f * strength;
+                FanBlower.BlastForce = 14f * strength;
             }
             // The second word sets the range, clamped to 5..60 and defaulting to 14 when
             // unparsable.
@@ -1515,10 +1494,10 @@ internal static class Commands
             // gives 13, 7.5 and 12.
             if (a.Length > 0)
             {
-                float num18 = Mathf.Clamp(F(a, 0, 1f), 0.1f, 10f);
-                VacuumPuller.PullForce = 26f * num18;
-                VacuumPuller.ThrowMedium = 15f * num18;
-                VacuumPuller.ThrowStrong = 24f * num18;
+                float strength = Mathf.Clamp(F(a, 0, 1f), 0.1f, 10f);
+                VacuumPuller.PullForce = 26f * strength;
+                VacuumPuller.ThrowMedium = 15f * strength;
+                VacuumPuller.ThrowStrong = 24f * strength;
             }
             // The second word sets the pull range, clamped to 5..60 and defaulting to 16 when
             // unparsable.
@@ -1544,33 +1523,33 @@ internal static class Commands
         {
             // Without words it searches a built-in keyword list; with words, the whole rest of the
             // line is one keyword.
-            string[] array = ((a.Length != 0) ? new string[1] { Rest(a, 0) } : new string[9] { "angler", "ghost", "toolkit", "hammer", "fan", "iron", "vacuum", "vaccum", "mimic" });
-            int quePrefabs = 0;
+            string[] words = ((a.Length != 0) ? new[] { Rest(a, 0) } : new[] { "angler", "ghost", "toolkit", "hammer", "fan", "iron", "vacuum", "vaccum", "mimic" });
+            int prefabs = 0;
             Info("<b>Prefabs con IA:</b>");
-            foreach (GameObject item in from g in Resources.LoadAll<GameObject>("")
-                                        where (UnityEngine.Object)g != (UnityEngine.Object)null
-                                        orderby ((UnityEngine.Object)g).name
-                                        select g)
+            foreach (GameObject prefab in from g in Resources.LoadAll<GameObject>("")
+                                          where g != null
+                                          orderby g.name
+                                          select g)
             {
                 // Collects the distinct Bot_ type names in each prefab, leaving out
                 // Bot_Nav_Navmesh.
-                string bots = string.Join(", ", item.GetComponentsInChildren<MonoBehaviour>(true).Where((MonoBehaviour m) => (UnityEngine.Object)m != (UnityEngine.Object)null && m.GetType().Name.StartsWith("Bot_") && m.GetType().Name != "Bot_Nav_Navmesh").Select((MonoBehaviour m) => m.GetType().Name).Distinct().ToArray());
-                bool flag = array.Any((string w) => ((UnityEngine.Object)item).name.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0);
-                bool flag2 = array.Any((string w) => bots.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0);
+                string bots = string.Join(", ", prefab.GetComponentsInChildren<MonoBehaviour>(true).Where((MonoBehaviour m) => m != null && m.GetType().Name.StartsWith("Bot_") && m.GetType().Name != "Bot_Nav_Navmesh").Select((MonoBehaviour m) => m.GetType().Name).Distinct().ToArray());
+                bool nameHit = words.Any((string w) => prefab.name.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0);
+                bool botHit = words.Any((string w) => bots.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0);
                 // Prefabs with no AI and no name hit are skipped.
-                if (bots.Length == 0 && !flag)
+                if (bots.Length == 0 && !nameHit)
                 {
                     continue;
                 }
                 // With no arguments every remaining prefab is listed; with a keyword, the name or
                 // an AI type name must contain it.
-                if (a.Length <= 0 || flag || flag2)
+                if (a.Length <= 0 || nameHit || botHit)
                 {
-                    Info("  " + ((UnityEngine.Object)item).name + ((bots.Length > 0) ? ("  <color=#7fd>[" + bots + "]</color>") : ""));
-                    quePrefabs++;
+                    Info("  " + prefab.name + ((bots.Length > 0) ? ("  <color=#7fd>[" + bots + "]</color>") : ""));
+                    prefabs++;
                 }
             }
-            int num17 = 0;
+            int assets = 0;
             Info("<b>Modelos / materiales / texturas que coinciden:</b>");
 
             // Covers meshes, materials and textures Unity knows about, including ones outside any
@@ -1579,20 +1558,20 @@ internal static class Commands
                 .Concat(Resources.FindObjectsOfTypeAll<Material>().Cast<UnityEngine.Object>())
                 .Concat(Resources.FindObjectsOfTypeAll<Texture2D>().Cast<UnityEngine.Object>());
 
-            foreach (UnityEngine.Object item2 in allAssets)
+            foreach (UnityEngine.Object asset in allAssets)
             {
-                if (!(item2 == (UnityEngine.Object)null) && !string.IsNullOrEmpty(item2.name) && array.Any((string w) => item2.name.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0))
+                if (asset != null && !string.IsNullOrEmpty(asset.name) && words.Any((string w) => asset.name.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0))
                 {
-                    Info("  " + item2.name + " <color=#888>(" + item2.GetType().Name + ")</color>");
+                    Info("  " + asset.name + " <color=#888>(" + asset.GetType().Name + ")</color>");
                     // Output stops after 60 matches, with "..." marking the cut.
-                    if (++num17 >= 60)
+                    if (++assets >= 60)
                     {
                         Info("  ...");
                         break;
                     }
                 }
             }
-            Ok(quePrefabs + " prefabs, " + num17 + " assets. (Solo ve lo que el juego tiene cargado; entra al Viejo Mundo para ver más.)");
+            Ok(prefabs + " prefabs, " + assets + " assets. (Solo ve lo que el juego tiene cargado; entra al Viejo Mundo para ver más.)");
         });
         Add("infiltrator", "infiltrator [ya] [jugador]", "Infiltrator (monstruo que imita jugadores). 2+ jugadores: en cualquier lado. 1 jugador: solo en el Viejo Mundo", delegate (string[] a)
         {
@@ -1604,15 +1583,15 @@ internal static class Commands
             else
             {
                 Player localPlayer = Local();
-                List<Player> list5 = PlayerHandler.instance.playersAlive.Where((Player p) => (UnityEngine.Object)p != (UnityEngine.Object)null && !p.data.dead).ToList();
+                List<Player> alive = PlayerHandler.instance.playersAlive.Where((Player p) => p != null && !p.data.dead).ToList();
                 // En la superficie también funciona Infiltrator2 (lo prepara SurfaceNav más abajo).
-                bool offWorld = !PhotonGameLobbyHandler.IsSurface && (UnityEngine.Object)Level.currentLevel != (UnityEngine.Object)null;
+                bool offWorld = !PhotonGameLobbyHandler.IsSurface && Level.currentLevel != null;
                 // "ya" as the first word forces an immediate spawn, and the remaining words name
                 // the player to imitate.
                 bool force = a.Length > 0 && a[0].ToLowerInvariant() == "ya";
                 string who = Rest(a, force ? 1 : 0);
                 // With fewer than two living players, it runs only below ground.
-                if (list5.Count < 2 && !offWorld)
+                if (alive.Count < 2 && !offWorld)
                 {
                     Err("Con 1 jugador el Infiltrator solo funciona en el Viejo Mundo. (Con 2 o más funciona también en la superficie.)");
                 }
@@ -1620,7 +1599,7 @@ internal static class Commands
                 {
                     // With two or more players below ground, no "ya" and no name, it spawns the
                     // InfiltratorSpawner at the caller instead of a monster.
-                    if (!force && list5.Count >= 2 && offWorld && who.Length == 0)
+                    if (!force && alive.Count >= 2 && offWorld && who.Length == 0)
                     {
                         PhotonNetwork.Instantiate("InfiltratorSpawner", G.Center(localPlayer), Quaternion.identity);
                         Ok("InfiltratorSpawner activado: cuando alguien se aleje solo del grupo, aparecerá un Infiltrator imitando a otro jugador.");
@@ -1630,12 +1609,11 @@ internal static class Commands
                     {
                         // Placement is always relative to the caller; the imitated player handed
                         // to SetupInfiltrator is the named one, or null for a random pick.
-                        Player forcedMimic = localPlayer;
-                        Player player6 = null;
+                        Player named = null;
                         if (who.Length > 0)
                         {
-                            player6 = list5.FirstOrDefault((Player p) => (UnityEngine.Object)p.refs.view != (UnityEngine.Object)null && p.refs.view.Owner != null && !(p.refs.view.Owner.NickName.IndexOf(who, StringComparison.OrdinalIgnoreCase) < 0));
-                            if ((UnityEngine.Object)player6 == (UnityEngine.Object)null)
+                            named = alive.FirstOrDefault((Player p) => p.refs.view != null && p.refs.view.Owner != null && p.refs.view.Owner.NickName.IndexOf(who, StringComparison.OrdinalIgnoreCase) >= 0);
+                            if (named == null)
                             {
                                 Err("Jugador no encontrado: " + who);
                                 return;
@@ -1643,50 +1621,49 @@ internal static class Commands
                         }
                         // Points opposite the look direction, flattened; when the caller looks
                         // straight up or down it falls back to world back.
-                        Vector3 vector2 = -forcedMimic.data.lookDirection;
-                        vector2.y = 0f;
-                        if (vector2.sqrMagnitude < 0.01f)
+                        Vector3 back = -localPlayer.data.lookDirection;
+                        back.y = 0f;
+                        if (back.sqrMagnitude < 0.01f)
                         {
-                            vector2 = Vector3.back;
+                            back = Vector3.back;
                         }
                         // Starts 12 m behind and 3 m up, then a 30 m downward ray drops it to one
                         // metre above the ground.
-                        Vector3 vector3 = G.Center(forcedMimic) + vector2.normalized * 12f + Vector3.up * 3f;
-                        if (Physics.Raycast(vector3, Vector3.down, out var hitInfo, 30f))
+                        Vector3 pos = G.Center(localPlayer) + back.normalized * 12f + Vector3.up * 3f;
+                        if (Physics.Raycast(pos, Vector3.down, out var hitInfo, 30f))
                         {
-                            vector3 = hitInfo.point + Vector3.up;
+                            pos = hitInfo.point + Vector3.up;
                         }
                         else
                         {
                             // With no ground found, it uses 4 m behind at centre height instead.
-                            vector3 = G.Center(forcedMimic) + vector2.normalized * 4f;
+                            pos = G.Center(localPlayer) + back.normalized * 4f;
                         }
                         GameObject prefab = Resources.Load<GameObject>("Infiltrator2");
                         try
                         {
-                            int num13 = SurfaceNav.EnsureFor(prefab, vector3);
-                            if (num13 > 0)
+                            if (SurfaceNav.EnsureFor(prefab, pos) > 0)
                             {
                                 Info("<color=#fc6>NavMesh generado para que pueda caminar aquí.</color>");
                             }
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            Err("Aviso NavMesh: " + ex2.Message);
+                            Err("Aviso NavMesh: " + ex.Message);
                         }
                         // Then it snaps to the nearest NavMesh point within 10 m, across all
                         // areas, half a metre up.
-                        if (NavMesh.SamplePosition(vector3, out var hit, 10f, -1))
+                        if (NavMesh.SamplePosition(pos, out var hit, 10f, -1))
                         {
-                            vector3 = hit.position + Vector3.up * 0.5f;
+                            pos = hit.position + Vector3.up * 0.5f;
                         }
-                        GameObject gameObject5;
+                        GameObject spawned;
                         // The same InOwnSpawn bracket as in SpawnMonster, cleared by the finally
                         // even on failure.
                         MonsterSpawnerCompat.InOwnSpawn = true;
                         try
                         {
-                            gameObject5 = PhotonNetwork.Instantiate("Infiltrator2", vector3, Quaternion.identity);
+                            spawned = PhotonNetwork.Instantiate("Infiltrator2", pos, Quaternion.identity);
                         }
                         finally
                         {
@@ -1694,15 +1671,15 @@ internal static class Commands
                         }
                         // A null return means no Bot_Infiltrator was found or no living players
                         // remained, and that is reported as a failure.
-                        Player player7 = SetupInfiltrator(gameObject5, player6);
-                        if ((UnityEngine.Object)player7 == (UnityEngine.Object)null)
+                        Player mimic = SetupInfiltrator(spawned, named);
+                        if (mimic == null)
                         {
                             Err("No se pudo crear el Infiltrator.");
                         }
                         else
                         {
                             // Compares the imitated player with the caller to word the message.
-                            Ok("Infiltrator spawneado detrás tuyo" + ((player7 == localPlayer) ? " imitándote a ti" : "") + ". No mires atrás...");
+                            Ok("Infiltrator spawneado detrás tuyo" + ((mimic == localPlayer) ? " imitándote a ti" : "") + ". No mires atrás...");
                         }
                     }
                 }
@@ -1749,30 +1726,30 @@ internal static class Commands
         });
         Add("navmesh", "navmesh", "Regenera el NavMesh alrededor tuyo (si los monstruos se quedan quietos en la superficie)", delegate
         {
-            Player p3 = Local();
+            Player me = Local();
             // Clears first, then rebuilds once per distinct agent type found among the cached
             // monster prefabs.
             SurfaceNav.Clear();
-            HashSet<int> hashSet = new HashSet<int>();
-            int num22 = 0;
-            foreach (GameObject item4 in Monsters().Values)
+            HashSet<int> agentTypes = new HashSet<int>();
+            int built = 0;
+            foreach (GameObject prefab in Monsters().Values)
             {
-                foreach (NavMeshAgent item5 in item4.GetComponentsInChildren<NavMeshAgent>(true))
+                foreach (NavMeshAgent agent in prefab.GetComponentsInChildren<NavMeshAgent>(true))
                 {
-                    if (hashSet.Add(item5.agentTypeID))
+                    if (agentTypes.Add(agent.agentTypeID))
                     {
                         // Each build uses the first prefab seen with that agent type, centred on
                         // the caller with force set, and the returned counts are summed.
-                        num22 += SurfaceNav.EnsureFor(item4, G.Center(p3), force: true);
+                        built += SurfaceNav.EnsureFor(prefab, G.Center(me), force: true);
                     }
                 }
             }
-            if (num22 == 0)
+            if (built == 0)
             {
                 // When no cached prefab had an agent, it builds once with no prefab.
-                num22 = SurfaceNav.EnsureFor(null, G.Center(p3), force: true);
+                built = SurfaceNav.EnsureFor(null, G.Center(me), force: true);
             }
-            Ok("NavMesh regenerado (" + num22 + " tipo(s) de agente). Los monstruos nuevos ya pueden caminar aquí.");
+            Ok("NavMesh regenerado (" + built + " tipo(s) de agente). Los monstruos nuevos ya pueden caminar aquí.");
         });
         Add("killmonsters", "killmonsters", "Elimina todos los monstruos (host)", delegate
         {
@@ -1782,7 +1759,7 @@ internal static class Commands
             {
                 Err("Solo el host puede eliminar monstruos.");
             }
-            else if ((UnityEngine.Object)BotHandler.instance == (UnityEngine.Object)null)
+            else if (BotHandler.instance == null)
             {
                 Err("No hay monstruos.");
             }
@@ -1824,14 +1801,14 @@ internal static class Commands
                 {
                     // Defaults to 100 when missing. A negative amount goes to RemoveMoney as its
                     // absolute value, so "money -50" removes 50.
-                    int num21 = I(a, 0, 100);
-                    if (num21 >= 0)
+                    int amount = I(a, 0, 100);
+                    if (amount >= 0)
                     {
-                        roomStats.AddMoney(num21);
+                        roomStats.AddMoney(amount);
                     }
                     else
                     {
-                        roomStats.RemoveMoney(-num21);
+                        roomStats.RemoveMoney(-amount);
                     }
                     Ok("Dinero: $" + roomStats.Money);
                 }
@@ -1843,7 +1820,7 @@ internal static class Commands
     /// Resources paths that Monsters tries after its scan; entries that fail to load or lack a
     /// PhotonView are skipped, and loaded ones are keyed by the prefab's own name.
     /// </summary>
-    private static readonly string[] ExtraMonsterNames = new string[34]
+    private static readonly string[] ExtraMonsterNames = new string[]
     {
         "infiltratorspawner", "infiltrator2", "snailspawner", "snailspawn", "dummymonster", "blackholebot", "buttonrobot", "camcreep", "characterbot_base", "mime",
         "ultraknifo", "ultraknifogroup", "walloarm", "streamer", "worm", "web", "fire", "bombs", "dummy_alive", "dummy_dead",
