@@ -180,7 +180,7 @@ public class FanBlower : MonoBehaviour
         {
             // A quemarropa: GOLPE BRUSCO, no una explosión. Pierde el equilibrio y cae un ratito.
             // Con cooldown, para no crear una animación de caída nueva cada fotograma.
-            if (blastCooldown.TryGetValue(p, out var inCooldown) && Time.time < inCooldown) return;
+            if (blastCooldown.TryGetValue(p, out var cooldownUntil) && Time.time < cooldownUntil) return;
             // A 2.5 s cooldown per player, and entries are never removed.
             blastCooldown[p] = Time.time + 2.5f;
             G.AddForce(p.refs.ragdoll, blowDir * BlastForce + Vector3.up * 4f, ForceMode.VelocityChange);

@@ -82,18 +82,18 @@ namespace ConsolaCW
                 float alpha = Mathf.Clamp01((ShowSeconds - age) / 1f);              // desvanecido los ultimos 1 s
                 // Example: at 30 units the width is 80 px; beyond 60 units the bar was already
                 // skipped.
-                float w2 = Mathf.Lerp(110f, 50f, dist / 60f);                       // mas fina y pequena con la distancia
+                float width = Mathf.Lerp(110f, 50f, dist / 60f);                    // mas fina y pequena con la distancia
                 // GUI y grows downward while screen y grows upward, hence the flip; the bar sits
                 // just above the projected point.
-                float h = 9f, x = s.x - w2 / 2f, y = Screen.height - s.y - h;
-                Rect(new Rect(x - 1f, y - 1f, w2 + 2f, h + 2f), new Color(0f, 0f, 0f, 0.75f * alpha)); // marco
-                Rect(new Rect(x, y, w2, h), new Color(0.25f, 0.05f, 0.05f, 0.9f * alpha));              // fondo rojo
+                float h = 9f, x = s.x - width / 2f, y = Screen.height - s.y - h;
+                Rect(new Rect(x - 1f, y - 1f, width + 2f, h + 2f), new Color(0f, 0f, 0f, 0.75f * alpha)); // marco
+                Rect(new Rect(x, y, width, h), new Color(0.25f, 0.05f, 0.05f, 0.9f * alpha));              // fondo rojo
                 Color fill = Color.Lerp(new Color(0.9f, 0.15f, 0.1f), new Color(0.2f, 0.85f, 0.25f), frac);
                 fill.a = alpha;
-                Rect(new Rect(x, y, w2 * frac, h), fill);                                // relleno: vida restante
+                Rect(new Rect(x, y, width * frac, h), fill);                             // relleno: vida restante
                 string name = p.transform.root.name.Replace("(Clone)", "").Trim();     // nombre + vida encima, siempre
                 label.normal.textColor = new Color(1f, 1f, 1f, alpha);
-                GUI.Label(new Rect(x - 40f, y - 17f, w2 + 80f, 16f),
+                GUI.Label(new Rect(x - 40f, y - 17f, width + 80f, 16f),
                           name + "  " + (p.data.dead ? "muerto" : Mathf.CeilToInt(cur) + "/" + Mathf.RoundToInt(max)), label);
             }
             foreach (Player r in remove) shown.Remove(r);

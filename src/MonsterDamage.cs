@@ -168,9 +168,9 @@ namespace ConsolaCW
                     // Nearest hit first: the local player's own body is skipped, and the first
                     // other collider decides. Another Player, or a collider without one, means no
                     // headshot.
-                    Player hp = h.collider.GetComponentInParent<Player>();
-                    if (hp == Player.localPlayer) continue;       // mi propio cuerpo no cuenta
-                    if (hp != target) return false;               // pegó antes en otra cosa
+                    Player hitPlayer = h.collider.GetComponentInParent<Player>();
+                    if (hitPlayer == Player.localPlayer) continue;       // mi propio cuerpo no cuenta
+                    if (hitPlayer != target) return false;               // pegó antes en otra cosa
                     Bodypart bp = h.collider.GetComponentInParent<Bodypart>();
                     // A body part accepted by IsHeadPart counts; otherwise the hit point must lie
                     // within 0.45 m of the head.

@@ -147,7 +147,7 @@ namespace ConsolaCW
                 // components; remote copies keep theirs.
                 foreach (MonoBehaviour m in GetComponentsInChildren<MonoBehaviour>(true))
                 {
-                    if (m == null || m == (MonoBehaviour)this) continue;
+                    if (m == null || m == this) continue;
                     string tn = m.GetType().Name;
                     if (tn.StartsWith("Bot_") && tn != "Bot_Nav_Navmesh" && tn != "Bot_RagdollCharacter")
                         m.enabled = false;
@@ -172,7 +172,7 @@ namespace ConsolaCW
                 {
                     // Matches names exactly and stops at the first missing number, so bones
                     // Extra_1 to Extra_3 plus Extra_5 yield three bones.
-                    Transform t = System.Linq.Enumerable.FirstOrDefault(all, x => x.name == "Extra_" + i);
+                    Transform t = all.FirstOrDefault(x => x.name == "Extra_" + i);
                     if (t == null) break;
                     chainList.Add(t);
                 }
@@ -569,14 +569,14 @@ namespace ConsolaCW
             }
 
             // Entre el alcance de la boca y hasta donde lo jala: lo va arrastrando el camino
-            float limpChance;
+            float limpAt;
             if (dist <= RagdollRange)
             {
                 if (mine)
                 {
                     // The limp trip fires the first time a body is inside RagdollRange, then at
                     // most every 0.4 s.
-                    if (!nextLimp.TryGetValue(p, out limpChance) || Time.time > limpChance)
+                    if (!nextLimp.TryGetValue(p, out limpAt) || Time.time > limpAt)
                     {
                         nextLimp[p] = Time.time + 0.4f;
                         G.Fall(p.refs.ragdoll, 0.6f);
