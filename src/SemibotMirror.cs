@@ -121,7 +121,7 @@ namespace ConsolaCW
             // was found. Its distance stays in best for the 3 m check below.
             foreach (MirrorToggler mt in UnityEngine.Object.FindObjectsOfType<MirrorToggler>())
             {
-                float d = Vector3.Distance(mt.transform.position, mirror != null ? (Vector3)mirror.bounds.center : origin);
+                float d = Vector3.Distance(mt.transform.position, mirror != null ? mirror.bounds.center : origin);
                 if (d >= best) continue;
                 best = d;
                 anchor = mt;

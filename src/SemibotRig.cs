@@ -500,13 +500,13 @@ namespace ConsolaCW
             // With the worked sizes, domeH = 1.0 + 0.02 - 0.22 - 0.66 = 0.14, never less than
             // 0.02.
             float domeH = Mathf.Max(0.02f, topY + 0.02f - 0.22f - headBottom);
-            var prof2 = new Profile();
-            prof2.Line(new Vector2(0, 0), new Vector2(0.25f, 0));
-            prof2.Line(new Vector2(0.25f, 0), new Vector2(0.25f, domeH));
+            var dome = new Profile();
+            dome.Line(new Vector2(0, 0), new Vector2(0.25f, 0));
+            dome.Line(new Vector2(0.25f, 0), new Vector2(0.25f, domeH));
             // The dome arc rises a further 0.22 above domeH. The top therefore ends at 0.66 + 0.14
             // + 0.22 = 1.02, which is topY + 0.02.
-            prof2.Dome(domeH, 0.25f, 0.22f, 10);
-            MeshPart("Top", top, Vector3.zero, prof2.Lathe(0.94f), _body, headLayer);
+            dome.Dome(domeH, 0.25f, 0.22f, 10);
+            MeshPart("Top", top, Vector3.zero, dome.Lathe(0.94f), _body, headLayer);
             // A dark disc under the head top shows in the mouth opening from above.
             Part(PrimitiveType.Cylinder, top, new Vector3(0f, -0.003f, 0f), new Vector3(0.46f, 0.004f, 0.4324f), _face, headLayer);
 
@@ -867,19 +867,19 @@ namespace ConsolaCW
             var ht = new GameObject("Head Top");
             ht.transform.SetParent(_topPivot, false);
             ht.transform.localPosition = new Vector3(0f, 0f, 0.1805f);
-            var top2 = ht.transform;
-            _topTp = top2;
+            var headTop = ht.transform;
+            _topTp = headTop;
             var dome = new Profile();
             dome.Line(new Vector2(0, 0), new Vector2(0.19f, 0)); dome.Line(new Vector2(0.19f, 0), new Vector2(0.19f, 0.07f));
             // The dome is a flat-based cylinder 0.07 high topped by a quarter ellipse 0.19 high.
             dome.Dome(0.07f, 0.19f, 0.19f, 10);
-            MeshPart("Top", top2, Vector3.zero, dome.Lathe(0.95f), _body, headLayer);
+            MeshPart("Top", headTop, Vector3.zero, dome.Lathe(0.95f), _body, headLayer);
             foreach (float side in new[] { -0.095f, 0.095f })
             {
                 // Eyes have radius 0.085. Pupils start 0.08 ahead, matching _pupilR.
                 var q = new Vector3(side, 0.1f, 0.15f);
-                Part(PrimitiveType.Sphere, top2, q, new Vector3(0.17f, 0.17f, 0.17f), _eye, headLayer);
-                _pupils.Add(Part(PrimitiveType.Sphere, top2, q + Vector3.forward * 0.08f, new Vector3(0.065f, 0.065f, 0.034f), _pupil, headLayer).transform);
+                Part(PrimitiveType.Sphere, headTop, q, new Vector3(0.17f, 0.17f, 0.17f), _eye, headLayer);
+                _pupils.Add(Part(PrimitiveType.Sphere, headTop, q + Vector3.forward * 0.08f, new Vector3(0.065f, 0.065f, 0.034f), _pupil, headLayer).transform);
                 _eyeCenters.Add(q);
             }
             _eyeMid = new Vector3(0f, 0.1f, 0.05f);

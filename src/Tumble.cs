@@ -71,8 +71,8 @@ namespace ConsolaCW
             {
                 _nextFall = 0;
                 _jumpHeld = true;   // que un salto que ya traías apretado no me impulse de una
-                var rr = Me();
-                if (rr != null) G.CallFall(rr.refs.ragdoll, 0.6f);
+                var p = Me();
+                if (p != null) G.CallFall(p.refs.ragdoll, 0.6f);
             }
             Plugin.Log.LogInfo("[Semibot] tumble " + (on ? "activado" : "desactivado"));
         }
