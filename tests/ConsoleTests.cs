@@ -7,7 +7,7 @@ namespace ConsolaCW.Tests
     public class ConsoleTests
     {
         [Fact]
-        public void C1_ToggleKeyAndEscape_OpenAndClose_AndBlockTheLocalPlayersInput()
+        public void ToggleKeyAndEscape_OpenAndClose_AndBlockTheLocalPlayersInput()
         {
             var h = Game.Loaded();
             Player local = Game.Me, other = Game.Other;
@@ -31,7 +31,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void C2_EnterOrEnviar_RunsTheLine_AndHistoryIsSavedWalkedAndReadBack()
+        public void EnterOrEnviar_RunsTheLine_AndHistoryIsSavedWalkedAndReadBack()
         {
             var h = Game.Loaded();
             var lines = h.Type("foo");
@@ -56,7 +56,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void C3_TabTakesTheFirstSuggestion_AndArgumentsAreOffered()
+        public void TabTakesTheFirstSuggestion_AndArgumentsAreOffered()
         {
             var h = Game.Loaded();
             Assert.Equal("> help", h.Type("hel\t")[0]);

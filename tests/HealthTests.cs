@@ -35,7 +35,7 @@ namespace ConsolaCW.Tests
         static float[] Nums(string texture) => Regex.Matches(texture, @"-?\d+(\.\d+)?").Select(m => float.Parse(m.Value, CultureInfo.InvariantCulture)).ToArray();
 
         [Fact]
-        public void H6_Peleas_TwoMonstersNearEachOther_FightUntilOneDies_ItsCorpseStaysWhereItFell()
+        public void Peleas_TwoMonstersNearEachOther_FightUntilOneDies_ItsCorpseStaysWhereItFell()
         {
             var h = Game.Loaded();
             h.Type("peleas on");
@@ -59,7 +59,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H6_Snail_HurtsTheMonsterItTouchesOnce_NotItsThrower_AndIsRemoved()
+        public void Snail_HurtsTheMonsterItTouchesOnce_NotItsThrower_AndIsRemoved()
         {
             var h = Game.Loaded();
             Player ghost = Spawn(h, "ghost", new Vector3(0, 1, 11));
@@ -72,7 +72,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H6_Infighting_LeavesPassiveAndDraggingMonstersOnTheirOwnTargets()
+        public void Infighting_LeavesPassiveAndDraggingMonstersOnTheirOwnTargets()
         {
             var h = Game.Loaded();
             Player mouthe = Spawn(h, "mouthe", new Vector3(0, 1, 8));
@@ -102,7 +102,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H4_MonsterHealth_FromItsId_HitsLowerIt_AtZeroItDies_WithoutDropsOrTalkingToTheDead()
+        public void MonsterHealth_FromItsId_HitsLowerIt_AtZeroItDies_WithoutDropsOrTalkingToTheDead()
         {
             var h = Game.Loaded();
             Player g = Spawn(h, "ghost", new Vector3(0, 1, 8));
@@ -138,7 +138,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H5_Headshot_NearTheHeadOrAimedAtItJustAfterAClick_MultipliesAndShowsTheBanner()
+        public void Headshot_NearTheHeadOrAimedAtItJustAfterAClick_MultipliesAndShowsTheBanner()
         {
             var h = Game.Loaded();
             Player g = Spawn(h, "ghost", new Vector3(0, 1, 5));
@@ -201,7 +201,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H9_HealthBar_OverTheHitMonstersHead_NameAndHealth_FadesOut()
+        public void HealthBar_OverTheHitMonstersHead_NameAndHealth_FadesOut()
         {
             var h = Game.Loaded();
             Player g = Spawn(h, "ghost", new Vector3(0, 1, 6));
@@ -237,7 +237,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H8_Corpse_SwitchesOffItsAIAndAgent_HoldsIt_TheInfiltratorsVisorGoesDark()
+        public void Corpse_SwitchesOffItsAIAndAgent_HoldsIt_TheInfiltratorsVisorGoesDark()
         {
             var h = Game.Loaded();
             h.Type("spawn Infiltrator2");
@@ -268,7 +268,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H11_CrashGuards_DragOnAMonsterLeavesTheFights_PatrolWithoutPointsReportsFalse()
+        public void CrashGuards_DragOnAMonsterLeavesTheFights_PatrolWithoutPointsReportsFalse()
         {
             var h = Game.Loaded();
             Me.Teleport(new Vector3(0, 1, -60), Vector3.forward);
@@ -286,7 +286,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H12_SmoothMime_BodyAlwaysShown_StepBlocked()
+        public void SmoothMime_BodyAlwaysShown_StepBlocked()
         {
             var h = Game.Loaded();
             h.Type("spawn mime");

@@ -203,7 +203,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H7_PassiveMonster_WandersOverTheNavMesh_AndNeverTakesATarget()
+        public void PassiveMonster_WandersOverTheNavMesh_AndNeverTakesATarget()
         {
             var h = Game.Loaded();
             h.Type("spawn mouthe 1 pasivo");
@@ -221,7 +221,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H13_Discarded_BuiltAfter5s_OverTheWisk_RegisteredInPhoton_BladeSpins()
+        public void Discarded_BuiltAfter5s_OverTheWisk_RegisteredInPhoton_BladeSpins()
         {
             var h = Game.New();
             h.Run(4.9f);
@@ -244,7 +244,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H14_Fan_WalksToTheNearestPlayer_BlowsPlayersAndMonstersInItsCone_HardUpClose()
+        public void Fan_WalksToTheNearestPlayer_BlowsPlayersAndMonstersInItsCone_HardUpClose()
         {
             var h = Game.Loaded();
             Player me = Player.localPlayer;
@@ -270,7 +270,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H15_Vacuum_BendsItsTubeToYou_PullsTripsAndThrowsWithDamage_ThenPauses()
+        public void Vacuum_BendsItsTubeToYou_PullsTripsAndThrowsWithDamage_ThenPauses()
         {
             var h = Game.Loaded();
             Player me = Player.localPlayer;

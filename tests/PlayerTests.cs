@@ -68,7 +68,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H1_GodTickRevivesAndRefills_AndOffTheSurfaceTheVoidKillsOnce()
+        public void GodTickRevivesAndRefills_AndOffTheSurfaceTheVoidKillsOnce()
         {
             var h = Game.Loaded();
             Me.CallDie();
@@ -255,7 +255,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H11_HandFix_AHeldItemThatNoLongerExistsLeavesTheHandWithoutErrors()
+        public void HandFix_AHeldItemThatNoLongerExistsLeavesTheHandWithoutErrors()
         {
             var h = Game.Loaded();
             Object.Destroy(Hold("Cámara").gameObject);
@@ -266,7 +266,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H10_DeathVisor_ShowsOnlyWhenTheLocalPlayerIsDead()
+        public void DeathVisor_ShowsOnlyWhenTheLocalPlayerIsDead()
         {
             Game.Loaded();
             Other.CallDie();
@@ -292,7 +292,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H25_LightReport_LoggedOncePerSceneOnceAMonsterIsPresent()
+        public void LightReport_LoggedOncePerSceneOnceAMonsterIsPresent()
         {
             var h = Game.Loaded();
             Assert.DoesNotContain("[Luz]", Game.Log);

@@ -55,7 +55,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H17_MonsterSpawner_ListMended_InfiltratorSetUpOnce_KillLeavesBodyOrDeletes()
+        public void MonsterSpawner_ListMended_InfiltratorSetUpOnce_KillLeavesBodyOrDeletes()
         {
             var h = Game.Loaded(null, typeof(MonsterSpawnerMod.Plugin).Assembly);
             object plugin = h.Plugins.Single(p => p.GetType().FullName == "MonsterSpawnerMod.Plugin");
@@ -79,7 +79,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H18_Skateinfinito_ForcesTheEntriesAndRefillsEvery3s_OffGivesThemBack()
+        public void Skateinfinito_ForcesTheEntriesAndRefillsEvery3s_OffGivesThemBack()
         {
             var h = Game.Loaded(null, typeof(CWSkate.SkatePlugin).Assembly);
             bool[] Entries() => new[] { CWSkate.SkatePlugin.WearEnabled.Value, CWSkate.SkatePlugin.DevTools.Value, CWSkate.SkatePlugin.DevInfiniteFuel.Value, CWSkate.SkatePlugin.DevNoWear.Value };
@@ -101,7 +101,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H16_SniperAndBat_HurtMonstersWithHeadBonus_OnlyPushPlayers()
+        public void SniperAndBat_HurtMonstersWithHeadBonus_OnlyPushPlayers()
         {
             var h = Game.Loaded(null, typeof(WeaponsPlugin).Assembly);
             Player m = Spawn("Wallo", new Vector3(0f, 0f, 6f));
@@ -162,7 +162,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H16_HospitalRebootWaitsWhileYouLive_AndAMonstersDeathSkipsIt()
+        public void HospitalRebootWaitsWhileYouLive_AndAMonstersDeathSkipsIt()
         {
             var h = Game.Loaded(null, typeof(WeaponsPlugin).Assembly);
             Player m = Spawn("Wallo", new Vector3(0f, 0f, 6f));
@@ -182,7 +182,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H19_PushKey_PushesThePlayerOrMonsterInFront_AsItsConfigAllows()
+        public void PushKey_PushesThePlayerOrMonsterInFront_AsItsConfigAllows()
         {
             var h = Game.Loaded(null, typeof(Push.Plugin).Assembly);
             Other.Teleport(new Vector3(0f, 1f, 2f), Vector3.forward);
@@ -200,7 +200,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H4_MortalEnemies_InitHpSetsItsHealth_AndDanomonstruosSaysSo()
+        public void MortalEnemies_InitHpSetsItsHealth_AndDanomonstruosSaysSo()
         {
             var h = Game.Loaded(null, typeof(MortalEnemies.Mortality).Assembly);
             Player m = Spawn("Mouthe", new Vector3(0f, 0f, 20f));

@@ -98,7 +98,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H24_TumbleKey_TogglesFromTheGame_NotInTheConsoleOrTheCustomizeTerminal()
+        public void TumbleKey_TogglesFromTheGame_NotInTheConsoleOrTheCustomizeTerminal()
         {
             var h = Game.Loaded();
             h.Type("semibot chico");
@@ -116,7 +116,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H22_Camera_MovesToTheRobotsEyesWhileTumbling()
+        public void Camera_MovesToTheRobotsEyesWhileTumbling()
         {
             var h = Game.Loaded();
             Transform cam = MainCamera.instance.transform;
@@ -134,7 +134,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H23_MirrorButtons_AboveTheMirrorFacingTheViewer_SwitchTheLookAndRepaint()
+        public void MirrorButtons_AboveTheMirrorFacingTheViewer_SwitchTheLookAndRepaint()
         {
             var h = Game.Loaded();
             var buttons = Object.FindObjectsOfType<SemibotButton>().OrderBy(b => b.Style).ToArray();

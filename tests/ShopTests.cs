@@ -35,7 +35,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H20_Pages_AfterScrolling_ShowOnePage_ButtonsTurnAndWrap_NewCategoryStartsAtPageOne()
+        public void Pages_AfterScrolling_ShowOnePage_ButtonsTurnAndWrap_NewCategoryStartsAtPageOne()
         {
             var h = Game.Loaded();
             h.Type("tienda scroll"); // as in the game: the grid now sits, grown, in the scroll window
@@ -69,7 +69,7 @@ namespace ConsolaCW.Tests
         static void CWMissingDraw() => cwDraws++;
 
         [Fact]
-        public void H20_Pages_RemoveCWMissingsShopPatchesFirst()
+        public void Pages_RemoveCWMissingsShopPatchesFirst()
         {
             var h = Game.New();
             Chainloader.PluginInfos["off_grid.CWMissing"] = new BepInEx.PluginInfo();
@@ -85,7 +85,7 @@ namespace ConsolaCW.Tests
         }
 
         [Fact]
-        public void H21_Scroll_WheelMovesTheMaskedGridHalfARow_WhileFacingTheShop_OnlyVisibleCellsCollide()
+        public void Scroll_WheelMovesTheMaskedGridHalfARow_WhileFacingTheShop_OnlyVisibleCellsCollide()
         {
             var h = Game.Loaded();
             Player.localPlayer.data.lookDirection = Vector3.back; // the shop stands behind the start

@@ -8,7 +8,7 @@ namespace ConsolaCW.Tests
     public class StartTests
     {
         [Fact]
-        public void S0_LoadedAsTheModLoaderDoes_BindsSettingsPatchesAllAndLeavesItsObject()
+        public void LoadedAsTheModLoaderDoes_BindsSettingsPatchesAllAndLeavesItsObject()
         {
             Game.New();
             string cfg = File.ReadAllText(Game.ConfigFile(Plugin.GUID + ".cfg"));
