@@ -26,7 +26,7 @@ namespace ConsolaCW
         /// <summary>
         /// Anchored position of the grid at offset zero; Apply adds the offset to it.
         /// </summary>
-        private Vector2 baseePos;
+        private Vector2 basePos;
         /// <summary>
         /// How far the grid is pushed up, in viewport-local units, kept between 0 and maxOffset.
         /// </summary>
@@ -82,12 +82,12 @@ namespace ConsolaCW
                     LayoutElement le = g.GetComponent<LayoutElement>();
                     if (le != null)
                     {
-                        LayoutElement l2 = win.AddComponent<LayoutElement>();
-                        l2.ignoreLayout = le.ignoreLayout;
-                        l2.preferredWidth = le.preferredWidth;
-                        l2.preferredHeight = le.preferredHeight;
-                        l2.flexibleWidth = le.flexibleWidth;
-                        l2.flexibleHeight = le.flexibleHeight;
+                        LayoutElement copy = win.AddComponent<LayoutElement>();
+                        copy.ignoreLayout = le.ignoreLayout;
+                        copy.preferredWidth = le.preferredWidth;
+                        copy.preferredHeight = le.preferredHeight;
+                        copy.flexibleWidth = le.flexibleWidth;
+                        copy.flexibleHeight = le.flexibleHeight;
                     }
                     // The size is read before reparenting. The grid then stretches across the
                     // window's width, hangs from its top edge and keeps its old height, so offset
@@ -105,7 +105,7 @@ namespace ConsolaCW
                 // missing.
                 if (viewport.GetComponent<RectMask2D>() == null) viewport.gameObject.AddComponent<RectMask2D>();
                 // Read after reparenting, so it is the grid's position inside the viewport.
-                baseePos = g.anchoredPosition;
+                basePos = g.anchoredPosition;
                 offset = 0f;
                 Plugin.Log.LogInfo("[Tienda] scroll de arriba hacia abajo activado (ventana " + viewport.name + ")");
             }
@@ -184,7 +184,7 @@ namespace ConsolaCW
         {
             if (grid == null || viewport == null) return;
             // A positive offset moves the grid up, revealing lower rows.
-            grid.anchoredPosition = baseePos + new Vector2(0f, offset);
+            grid.anchoredPosition = basePos + new Vector2(0f, offset);
             Vector3[] c = new Vector3[4];
             viewport.GetWorldCorners(c);
             // GetWorldCorners fills bottom-left, top-left, top-right, bottom-right, so c[1] and
@@ -229,8 +229,8 @@ namespace ConsolaCW
             // direction (a dot product of 0.6).
             if (to.magnitude > 6f || Vector3.Dot(cam.transform.forward, to.normalized) < 0.6f) return;
             Recalc();
-            GridLayoutGroup gl2 = grid.GetComponent<GridLayoutGroup>();
-            float step = gl2 != null ? (gl2.cellSize.y + gl2.spacing.y) : 60f;
+            GridLayoutGroup gl = grid.GetComponent<GridLayoutGroup>();
+            float step = gl != null ? (gl.cellSize.y + gl.spacing.y) : 60f;
             // A positive delta (wheel up) lowers the offset toward the top. Each notch moves half
             // a row, for example (100 + 10) × 0.5 = 55 units.
             offset = Mathf.Clamp(offset - delta * step * 0.5f, 0f, maxOffset);
